@@ -13,8 +13,10 @@ namespace App.Dle
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+#if NET
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
             Application.SetDefaultFont(new Font(new FontFamily("Segoe UI"), 9F, FontStyle.Regular, GraphicsUnit.Point));
+#endif
         }
     }
 }

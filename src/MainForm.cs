@@ -438,9 +438,9 @@ public class MainForm : Form
             if (sperrUpdate || aktuellerRaum is null) { return; }
             if (cbxRaumGeraet.SelectedItem is HeaterOutput gz)
             {
-                aktuellerRaum.SetPower(gz.Kilowatts());
+                aktuellerRaum.SetPower(gz.Kilowatts);
                 aktuellerRaum.SetModel(gz.ToString());
-                aktuellerRaum.SetInstant(gz.IsInstant());
+                aktuellerRaum.SetInstant(gz.IsInstant);
                 AktualisiereAnzeigeKnoten();
                 AlsGeaendertMarkieren();
                 Berechnen();
@@ -894,7 +894,7 @@ public class MainForm : Form
         {
             for (int i = 0; i < cbxRaumGeraet.Items.Count; i++)
             {
-                if (cbxRaumGeraet.Items[i] is HeaterOutput ausgabe && Math.Abs(ausgabe.Kilowatts() - leistung) < 1e-06)
+                if (cbxRaumGeraet.Items[i] is HeaterOutput ausgabe && Math.Abs(ausgabe.Kilowatts - leistung) < 1e-06)
                 {
                     index = i;
                     break;
@@ -913,9 +913,9 @@ public class MainForm : Form
         // power and instant flag of the chosen entry.
         if (aktuellerRaum is not null && cbxRaumGeraet.SelectedItem is HeaterOutput gewaehlt)
         {
-            aktuellerRaum.SetPower(gewaehlt.Kilowatts());
+            aktuellerRaum.SetPower(gewaehlt.Kilowatts);
             aktuellerRaum.SetModel(gewaehlt.ToString());
-            aktuellerRaum.SetInstant(gewaehlt.IsInstant());
+            aktuellerRaum.SetInstant(gewaehlt.IsInstant);
         }
     }
 
@@ -971,7 +971,7 @@ public class MainForm : Form
         raum.SetQuantity(1);
         raum.SetPower(ApplianceType.Catalog[0].GetPower());
         raum.SetModel(ApplianceType.Catalog[0].GetModel());
-        raum.SetInstant(ApplianceType.Catalog[0].IsInstant());
+        raum.SetInstant(ApplianceType.Catalog[0].IsInstant);
         we.GetAppliances().Add(raum);
         AlsGeaendertMarkieren();
         BaumAufbauen(false);
@@ -1218,29 +1218,29 @@ public class MainForm : Form
             }
         }
         lblWe.Text = string.Format("Wohneinheiten (WE) gesamt: {0}", weGesamt);
-        lblCluster.Text = string.Format(CultureInfo.CurrentCulture, "Cluster (Raumtyp × Geräteleistung): {0}", ergebnis.Items().Count);
-        lblInstalliert.Text = string.Format(CultureInfo.CurrentCulture, "{0:N1} kW", ergebnis.Net());
+        lblCluster.Text = string.Format(CultureInfo.CurrentCulture, "Cluster (Raumtyp × Geräteleistung): {0}", ergebnis.Items.Count);
+        lblInstalliert.Text = string.Format(CultureInfo.CurrentCulture, "{0:N1} kW", ergebnis.Net);
         // Setting Minimum or Value below raises ValueChanged; without the lock this would re-enter
         // Berechnen and mark the project as changed on every recalculation.
         sperrUpdate = true;
         // Raising Minimum first means the NumericUpDown clamps Value itself; with sperrUpdate set,
         // its ValueChanged handler does not call Berechnen again, so the controller count is
         // pushed to the project explicitly.
-        strangeBox.Minimum = ergebnis.ControllerCount();
-        if (strangeBox.Value < ergebnis.ControllerCount())
+        strangeBox.Minimum = ergebnis.ControllerCount;
+        if (strangeBox.Value < ergebnis.ControllerCount)
         {
-            strangeBox.Value = ergebnis.ControllerCount();
+            strangeBox.Value = ergebnis.ControllerCount;
             // The stored value is kept in step with the box, because the ValueChanged handler that
             // would normally store it is suppressed by sperrUpdate.
-            projekt.SetVersion(ergebnis.ControllerCount());
+            projekt.SetVersion(ergebnis.ControllerCount);
         }
         sperrUpdate = false;
-        chart.UpdateSummary(ergebnis.ConsumerCount(), ergebnis.DirectUnits(), projekt.GetVersion(), ergebnis.ControllerCount());
+        chart.UpdateSummary(ergebnis.ConsumerCount, ergebnis.DirectUnits, projekt.GetVersion(), ergebnis.ControllerCount);
         AktualisiereWeKnoten();
         // The order must match the variant row index in ErstelleZusammenfassung: index 0
         // PeakDemand, 1 Cost, 2 Energy, 3 Power, 4 Subtotal. Only indexes 2 and 4 have labels, so
         // only Energy and Subtotal are shown.
-        var werte = new double[] { ergebnis.PeakDemand(), ergebnis.Cost(), ergebnis.Energy(), ergebnis.Power(), ergebnis.Subtotal() };
+        var werte = new double[] { ergebnis.PeakDemand, ergebnis.Cost, ergebnis.Energy, ergebnis.Power, ergebnis.Subtotal };
         for (int i = 0; i < 5; i++)
         {
             // Rows skipped when the table was built have null slots and are ignored here.
@@ -1248,7 +1248,7 @@ public class MainForm : Form
             iClusterLabelsArray[i].Text = string.Format(CultureInfo.CurrentCulture, "{0:N1} kW", werte[i]);
             // With no installed power the percentage would divide by zero, so a dash is shown
             // instead.
-            if (Math.Abs(ergebnis.Net()) < 1e-09)
+            if (Math.Abs(ergebnis.Net) < 1e-09)
             {
                 iErgebnisWerteArray[i].Text = "–";
             }
@@ -1256,7 +1256,7 @@ public class MainForm : Form
             {
                 // Relative deviation from the installed total, for example 42 kW against 60 kW
                 // gives (42 − 60) / 60 · 100 = −30.0 %.
-                double delta = (werte[i] - ergebnis.Net()) / ergebnis.Net() * 100d;
+                double delta = (werte[i] - ergebnis.Net) / ergebnis.Net * 100d;
                 // The three-part format puts an explicit plus sign on positive values and prints
                 // exactly zero without a sign.
                 iErgebnisWerteArray[i].Text = string.Format(CultureInfo.CurrentCulture, "{0:+0.0;-0.0;0.0} %", delta);
