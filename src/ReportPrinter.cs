@@ -56,10 +56,9 @@ namespace App.Dle
                 var closeButton = new Button { Text = "Schließen", Width = 90, Height = 30, Location = new Point(116, 6) };
                 printButton.Click += delegate
                 {
-                    // The printer dialog uses the same document as the preview, so the output
-                    // matches the preview.
-                    using (var dialog = new PrintDialog { Document = document, AllowSomePages = false, AllowSelection = false, UseEXDialog = true })
-                        if (dialog.ShowDialog(previewForm) == DialogResult.OK) document.Print();
+                    // Prints a fresh document of the same project and estimate, so the output
+                    // matches the preview; the previewed document keeps the preview's controller.
+                    ShowPrintDialog(previewForm, project, estimate);
                 };
                 closeButton.Click += delegate { previewForm.Close(); };
                 toolbar.Controls.Add(printButton);
