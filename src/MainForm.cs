@@ -647,7 +647,8 @@ public class MainForm : Form
         sperrUpdate = true;
         projektNameBox.Text = projekt.GetName();
         // Clamped to the box range 1..99, because assigning a Value outside Minimum..Maximum makes
-        // NumericUpDown throw.
+        // NumericUpDown throw. Berechnen raised Minimum for the previous project, so it starts at 1 again.
+        strangeBox.Minimum = 1;
         strangeBox.Value = Math.Max(1, Math.Min(99, projekt.GetVersion()));
         sperrUpdate = false;
         // The tree is built after the lock is released. Selecting the first floor then runs
@@ -1227,7 +1228,7 @@ public class MainForm : Form
         // its ValueChanged handler does not call Berechnen again, so the controller count is
         // pushed to the project explicitly.
         strangeBox.Minimum = ergebnis.ControllerCount;
-        if (strangeBox.Value < ergebnis.ControllerCount)
+        if (projekt.GetVersion() < ergebnis.ControllerCount)
         {
             strangeBox.Value = ergebnis.ControllerCount;
             // The stored value is kept in step with the box, because the ValueChanged handler that
