@@ -647,7 +647,8 @@ public class MainForm : Form
         sperrUpdate = true;
         projektNameBox.Text = projekt.GetName();
         // Clamped to the box range 1..99, because assigning a Value outside Minimum..Maximum makes
-        // NumericUpDown throw. Berechnen raised Minimum for the previous project, so it starts at 1 again.
+        // NumericUpDown throw; Minimum, raised by Berechnen for the previous project, starts at 1
+        // again.
         strangeBox.Minimum = 1;
         strangeBox.Value = Math.Max(1, Math.Min(99, projekt.GetVersion()));
         sperrUpdate = false;
