@@ -17,15 +17,22 @@ namespace App.Dle
         /// </summary>
         private static Project project;
         private static Estimate estimate;
+        /// <summary>
+        /// The report is laid out as one long page. The page being drawn (from 1) shows it moved up
+        /// by pageOffset; nextPageOffset is where the next page goes on, or NaN while all fits.
+        /// BeginPrint starts each print at the first page.
+        /// </summary>
+        private static int pageNumber;
+        private static float pageOffset, nextPageOffset;
 
         public static void ShowPrintDialog(Form owner, Project currentProject, Estimate currentEstimate)
         {
             project = currentProject;
             estimate = currentEstimate;
             var document = new PrintDocument { DocumentName = "DLE – " + currentProject.GetName() };
-            // Everything fits on one page, so HasMorePages is always false.
-            document.PrintPage += delegate (object sender, PrintPageEventArgs args) { DrawPage(args.Graphics, args.MarginBounds); args.HasMorePages = false; };
-            // Page ranges and selection are switched off because the report has only one page.
+            document.BeginPrint += delegate { pageNumber = 1; pageOffset = 0; };
+            document.PrintPage += delegate (object sender, PrintPageEventArgs args) { args.HasMorePages = DrawPage(args.Graphics, args.MarginBounds); };
+            // Page ranges and selection are switched off, so the report is always printed whole.
             using (var dialog = new PrintDialog { Document = document, AllowSomePages = false, AllowSelection = false, UseEXDialog = true })
                 if (dialog.ShowDialog(owner) == DialogResult.OK)
                     document.Print();
@@ -36,7 +43,8 @@ namespace App.Dle
             project = currentProject;
             estimate = currentEstimate;
             var document = new PrintDocument { DocumentName = "DLE – " + currentProject.GetName() };
-            document.PrintPage += delegate (object sender, PrintPageEventArgs args) { DrawPage(args.Graphics, args.MarginBounds); args.HasMorePages = false; };
+            document.BeginPrint += delegate { pageNumber = 1; pageOffset = 0; };
+            document.PrintPage += delegate (object sender, PrintPageEventArgs args) { args.HasMorePages = DrawPage(args.Graphics, args.MarginBounds); };
 
             // Built by hand rather than with PrintPreviewDialog, so the toolbar can offer a print
             // button next to close.
@@ -74,12 +82,17 @@ namespace App.Dle
             finally { previewForm.Dispose(); }
         }
 
-        // ---------- Seite 1: Briefkopf, Raumübersicht, Berechnungsvarianten, Verbundsteuerung ----------
-        private static void DrawPage(Graphics graphics, Rectangle bounds)
+        // ---------- Seite: Briefkopf, Raumübersicht, Berechnungsvarianten, Verbundsteuerung ----------
+        /// <summary>Draws the page pageNumber and returns whether another page follows.</summary>
+        private static bool DrawPage(Graphics graphics, Rectangle bounds)
         {
-            // All coordinates are in page units inside the margins. y moves down as each block is
-            // drawn.
+            // All coordinates are in page units inside the margins, on the long page. y moves down
+            // as each block is drawn; this page shows what lies between the top margin and the
+            // footer once moved up by pageOffset.
             float left = bounds.Left, y = bounds.Top, width = bounds.Width, bottom = bounds.Bottom, rowHeight = 15f;
+            nextPageOffset = float.NaN;
+            graphics.SetClip(new RectangleF(0, bounds.Top, bounds.Right + bounds.Left, bottom - 16 - bounds.Top));
+            graphics.TranslateTransform(0, -pageOffset);
             var culture = System.Globalization.CultureInfo.CurrentCulture;
             using (var companyFont = new Font("Segoe UI", 8.5f, FontStyle.Bold))
             using (var headerFont = new Font("Segoe UI", 8.5f))
@@ -151,6 +164,7 @@ namespace App.Dle
 
                     foreach (Floor floor in project.GetFloors())
                     {
+                        FitRow(graphics, y, rowHeight);
                         graphics.FillRectangle(floorBrush, left, y, width, rowHeight);
                         graphics.DrawRectangle(gridPen, left, y, width, rowHeight);
                         graphics.DrawString(floor.GetName(), boldSmallFont, Brushes.Black, left + 4, y + 2);
@@ -162,6 +176,7 @@ namespace App.Dle
                             // dwelling.
                             string unitText = unit.GetCount() > 1 ? string.Format("{0}  (×{1}, {2})", unit.GetName(), unit.GetCount(), unit.GetFuse())
                                                    : string.Format("{0}  ({1})", unit.GetName(), unit.GetFuse());
+                            FitRow(graphics, y, rowHeight);
                             graphics.FillRectangle(unitBrush, left + unitIndent, y, width - unitIndent, rowHeight);
                             graphics.DrawRectangle(gridPen, left + unitIndent, y, width - unitIndent, rowHeight);
                             graphics.DrawString(unitText, boldSmallFont, Brushes.Black, left + unitIndent + 4, y + 2);
@@ -177,6 +192,7 @@ namespace App.Dle
                                     ? new SolidBrush(Color.FromArgb(248, 249, 252))
                                     : new SolidBrush(Color.White))
                                 {
+                                    FitRow(graphics, y, rowHeight);
                                     graphics.FillRectangle(rowBrush, left + applianceIndent, y, width - applianceIndent, rowHeight);
                                     graphics.DrawRectangle(gridPen, left + applianceIndent, y, width - applianceIndent, rowHeight);
 
@@ -289,19 +305,38 @@ namespace App.Dle
                     }
                 }
 
-                // The footer is pinned to the bottom margin and is not placed after the content,
-                // so long content can run into it.
+                // The footer is pinned to the bottom margin of each page; a row that would run into
+                // it goes on the next page.
+                graphics.ResetTransform();
+                graphics.ResetClip();
                 float footerY = bottom - 16;
                 graphics.DrawLine(thinPen, left, footerY, left + width, footerY);
                 footerY += 3;
                 graphics.DrawString("© 2026 Musterfirma KG · Gebäudesystemtechnik EIB/KNX · Musterweg 1 · D-12345 Musterstadt · www.musterfirma.example",
                              footerFont, Brushes.DimGray, left, footerY);
-                graphics.DrawString("Seite 1", footerFont, Brushes.DimGray,
+                graphics.DrawString("Seite " + pageNumber, footerFont, Brushes.DimGray,
                              new RectangleF(left, footerY, width, 11), rightAlign);
             }
+            pageNumber++;
+            pageOffset = nextPageOffset;
+            return !float.IsNaN(nextPageOffset);
         }
 
         // ---------- Hilfsmethoden ----------
+        /// <summary>
+        /// Called before a row is drawn. The first row that would cross the bottom of the page's
+        /// clip ends the page: it and all below it are clipped away and start the next page.
+        /// </summary>
+        private static void FitRow(Graphics g, float y, float height)
+        {
+            RectangleF area = g.ClipBounds;
+            if (float.IsNaN(nextPageOffset) && y + height > area.Bottom)
+            {
+                nextPageOffset = pageOffset + y - area.Top;
+                g.SetClip(new RectangleF(area.Left, area.Top, area.Width, y - area.Top));
+            }
+        }
+
         private static float[] ComputeColumnPositions(float start, float[] widths)
         {
             // Returns the left edge of each column. For example, start 50 with widths 24 and 58
@@ -319,6 +354,7 @@ namespace App.Dle
         private static float DrawSectionHeader(Graphics g, float x, float y, float width, string text, Font font, Brush background, float rowHeight)
         {
             // Filled one unit taller than a row, and the return adds a 4-unit gap below it.
+            FitRow(g, y, rowHeight + 1);
             g.FillRectangle(background, x, y, width, rowHeight + 1);
             g.DrawString(text, font, Brushes.Black, x + 4, y + 1);
             return y + rowHeight + 4;
@@ -331,6 +367,7 @@ namespace App.Dle
         private static float DrawTableRow(Graphics g, float y, float[] columns, float[] widths, float rowHeight,
                                 string[] cells, Font font, Brush background, Pen border, bool[] alignRight)
         {
+            FitRow(g, y, rowHeight);
             for (int i = 0; i < cells.Length; i++)
             {
                 g.FillRectangle(background, columns[i], y, widths[i], rowHeight);
@@ -356,6 +393,7 @@ namespace App.Dle
         private static float DrawSummaryRow(Graphics g, float y, float labelX, float labelWidth, float valueX, float valueWidth, float rowHeight,
                                 string label, string value, Font font, Brush background, Pen border, StringFormat format)
         {
+            FitRow(g, y, rowHeight);
             g.FillRectangle(background, labelX, y, labelWidth, rowHeight);
             g.DrawRectangle(border, labelX, y, labelWidth, rowHeight);
             g.DrawString(label, font, Brushes.Black, new RectangleF(labelX, y + 1, labelWidth - 3, rowHeight - 2), format);

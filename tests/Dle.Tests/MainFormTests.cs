@@ -152,5 +152,25 @@ namespace Dle.Tests
             for (int i = 0; i < 300 && (!Directory.Exists(folder) || Directory.GetFiles(folder).Length == before); i++) Thread.Sleep(100);
             Assert.Equal(before + 1, Directory.GetFiles(folder).Length);
         }
+
+        [Fact]
+        public void ReportTooLongForOnePageGoesOnToTheNext()
+        {
+            using var form = new MainForm();
+            form.Show();
+            List<Floor> floors = Field<Project>(form, "projekt").Floors;
+            for (int i = 0; i < 20; i++) floors.Add(floors[0]);
+            int pages = 0;
+            Answer(() => Menu(form, 0, 6), "Druckvorschau – Durchlauferhitzer (DLE) Gleichzeitigkeit", preview =>
+            {
+                var controller = new System.Drawing.Printing.PreviewPrintController();
+                var document = All(preview).OfType<PrintPreviewControl>().Single().Document;
+                document.PrintController = controller;
+                document.Print();
+                pages = controller.GetPreviewPageInfo().Length;
+                preview.Close();
+            });
+            Assert.Equal(2, pages);
+        }
     }
 }
