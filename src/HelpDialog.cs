@@ -119,11 +119,13 @@ namespace App.Dle
             // CenterParent takes effect because ShowDialog receives an owner. MinimumSize stops
             // the window from shrinking so far that the button strip and the text area crowd each
             // other.
-            var o = new System.Windows.Forms.Form { Text = "Hilfe – Erläuterungen zum Gleichzeitigkeitsfaktor", Size = new System.Drawing.Size(820, 680), MinimumSize = new System.Drawing.Size(600, 400), StartPosition = System.Windows.Forms.FormStartPosition.CenterParent, Font = new System.Drawing.Font("Segoe UI", 9f) };
+            using var formFont = new System.Drawing.Font("Segoe UI", 9f);
+            using var textFont = new System.Drawing.Font("Consolas", 9.5f);
+            using var o = new System.Windows.Forms.Form { Text = "Hilfe – Erläuterungen zum Gleichzeitigkeitsfaktor", Size = new System.Drawing.Size(820, 680), MinimumSize = new System.Drawing.Size(600, 400), StartPosition = System.Windows.Forms.FormStartPosition.CenterParent, Font = formFont };
             // Consolas is needed for the tables in the text to stay aligned; a proportional font
             // would shift the columns. ReadOnly still allows selecting and copying text. With
             // WordWrap on, only a vertical scroll bar is needed.
-            var t = new System.Windows.Forms.RichTextBox { Dock = System.Windows.Forms.DockStyle.Fill,  ReadOnly = true, BackColor = System.Drawing.Color.White, BorderStyle = System.Windows.Forms.BorderStyle.None, Font = new System.Drawing.Font("Consolas", 9.5f), ScrollBars = System.Windows.Forms.RichTextBoxScrollBars.Vertical, Text = _hilfe, WordWrap = true };
+            var t = new System.Windows.Forms.RichTextBox { Dock = System.Windows.Forms.DockStyle.Fill,  ReadOnly = true, BackColor = System.Drawing.Color.White, BorderStyle = System.Windows.Forms.BorderStyle.None, Font = textFont, ScrollBars = System.Windows.Forms.RichTextBoxScrollBars.Vertical, Text = _hilfe, WordWrap = true };
             // DialogResult OK makes a click close the modal window without an extra event handler.
             var u = new System.Windows.Forms.Button { Text = "Schließen", DialogResult = System.Windows.Forms.DialogResult.OK, Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right, Size = new System.Drawing.Size(90, 30) };
             // A fixed 44-pixel strip at the bottom holds the button. A 30-pixel-high button at y =

@@ -85,6 +85,11 @@ public class MainForm : Form
     // Visuelle Belastungsvisualisierung
     private DleOverviewPanel chart;
 
+    /// <summary>
+    /// Zuletzt gezeigtes Kontextmenü des Baums; der nächste Rechtsklick gibt es frei.
+    /// </summary>
+    private ContextMenuStrip? baumKontextMenue;
+
     #endregion
 
     public MainForm()
@@ -195,7 +200,8 @@ public class MainForm : Form
         {
             if (ev.Button != MouseButtons.Right) { return; }
             baumWE.SelectedNode = ev.Node;
-            var contextMenu = new ContextMenuStrip();
+            baumKontextMenue?.Dispose();
+            var contextMenu = baumKontextMenue = new ContextMenuStrip();
             if (ev.Node.Tag is Project)
             {
                 contextMenu.Items.Add("+ Etage hinzufügen", null, (o, args) => EtageHinzufuegen());

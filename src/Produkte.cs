@@ -60,7 +60,7 @@ public static class QuoteBuilder
 
         // Order must match ArticleNumbers, Descriptions and Prices index by index.
         int[] quantities = { controllers, software, strandExtensions, meters, commissioning, support, analyzer };
-        Quote quote = new Quote { DeviceCount = heaterCount };
+        Quote quote = new Quote { DeviceCount = deviceTotal };
         double net = 0.0;
         for (int i = 0; i < 7; i++)
         {

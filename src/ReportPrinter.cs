@@ -46,6 +46,7 @@ namespace App.Dle
             document.BeginPrint += delegate { pageNumber = 1; pageOffset = 0; };
             document.PrintPage += delegate (object sender, PrintPageEventArgs args) { args.HasMorePages = DrawPage(args.Graphics, args.MarginBounds); };
 
+            using var previewFont = new Font("Segoe UI", 9F);
             // Built by hand rather than with PrintPreviewDialog, so the toolbar can offer a print
             // button next to close.
             var previewForm = new Form
@@ -54,7 +55,7 @@ namespace App.Dle
                 StartPosition = FormStartPosition.CenterParent,
                 Size = new Size(920, 1040),
                 MinimumSize = new Size(700, 600),
-                Font = new Font("Segoe UI", 9F)
+                Font = previewFont
             };
             // The form is disposed in finally, so it is released even when ShowDialog throws.
             try
@@ -109,7 +110,7 @@ namespace App.Dle
             using (var totalBrush = new SolidBrush(Color.FromArgb(190, 220, 200)))
             using (var baseBrush = new SolidBrush(Color.FromArgb(205, 207, 215)))
             {
-                var rightAlign = new StringFormat { Alignment = StringAlignment.Far };
+                using var rightAlign = new StringFormat { Alignment = StringAlignment.Far };
 
                 graphics.DrawString("Musterfirma KG", companyFont, Brushes.Black, left, y);
                 graphics.DrawString("Gebäudesystemtechnik EIB/KNX  ·  Musterweg 1  ·  D-12345 Musterstadt  ·  www.musterfirma.example",
@@ -160,7 +161,7 @@ namespace App.Dle
                 using (SolidBrush floorBrush = new SolidBrush(Color.FromArgb(212, 216, 228)))
                 using (SolidBrush unitBrush = new SolidBrush(Color.FromArgb(232, 241, 250)))
                 {
-                    var trimFormat = new StringFormat { Trimming = StringTrimming.EllipsisCharacter };
+                    using var trimFormat = new StringFormat { Trimming = StringTrimming.EllipsisCharacter };
 
                     foreach (Floor floor in project.GetFloors())
                     {
@@ -374,7 +375,7 @@ namespace App.Dle
                 g.DrawRectangle(border, columns[i], y, widths[i], rowHeight);
                 if (alignRight != null && i < alignRight.Length && alignRight[i])
                 {
-                    var format = new StringFormat { Alignment = StringAlignment.Far };
+                    using var format = new StringFormat { Alignment = StringAlignment.Far };
                     // Right-aligned text is inset 3 units from the right border of the cell.
                     g.DrawString(cells[i], font, Brushes.Black, new RectangleF(columns[i], y + 1, widths[i] - 3, rowHeight - 2), format);
                 }

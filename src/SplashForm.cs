@@ -113,7 +113,7 @@ namespace App.Dle
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            var path = new System.Drawing.Drawing2D.GraphicsPath();
+            using var path = new System.Drawing.Drawing2D.GraphicsPath();
             // Corner radius in pixels; each arc spans a 24 × 24 square.
             int radius = 12;
             path.AddArc(0, 0, radius * 2, radius * 2, 180, 90);
