@@ -141,7 +141,8 @@ namespace Dle.Tests
         public void PrintPreviewButtonPrintsThePage()
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
-            int before = Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            Func<bool> printed = () => Directory.Exists(folder) && Directory.GetFiles(folder).Any(f => File.GetLastWriteTime(f) >= start);
             using var form = new MainForm();
             form.Show();
             Answer(() => Menu(form, 0, 6), "Druckvorschau – Durchlauferhitzer (DLE) Gleichzeitigkeit", preview =>
@@ -149,8 +150,8 @@ namespace Dle.Tests
                 Answer(() => ButtonOf(preview, "Drucken …").PerformClick(), "Print", dialog => ButtonOf(dialog, "OK").PerformClick());
                 preview.Close();
             });
-            for (int i = 0; i < 300 && (!Directory.Exists(folder) || Directory.GetFiles(folder).Length == before); i++) Thread.Sleep(100);
-            Assert.Equal(before + 1, Directory.GetFiles(folder).Length);
+            for (int i = 0; i < 300 && !printed(); i++) Thread.Sleep(100);
+            Assert.True(printed());
         }
 
         [Fact]
