@@ -51,13 +51,10 @@ namespace App.Dle
         }
 
         public string Name { get; }
-        public string GetName() => Name;
         /// <summary>Anschlussleistung der Entnahmestelle in kW.</summary>
         public double Power { get; }
-        public double GetPower() => Power;
         /// <summary>Vorgeschlagenes Gerätemodell für die Entnahmestelle.</summary>
         public string Model { get; }
-        public string GetModel() => Model;
         public bool IsInstant { get; }
 
         /// <summary>

@@ -88,21 +88,21 @@ public static class Pricing
     /// <summary>Prüft, ob die summierte Geräteleistung einer Wohnung die Leistung ihrer Absicherung (400 V, 3-phasig) übersteigt.</summary>
     public static bool ExceedsLoadLimit(Unit? unit)
     {
-        if (unit?.GetAppliances() == null)
+        if (unit?.Appliances == null)
         {
             return false;
         }
 
         double demand = 0;
-        foreach (Appliance appliance in unit.GetAppliances())
+        foreach (Appliance appliance in unit.Appliances)
         {
             // Negative quantities count as zero instead of reducing the sum.
-            demand += appliance.GetPower() * Math.Max(0, appliance.GetQuantity());
+            demand += appliance.Power * Math.Max(0, appliance.Quantity);
         }
 
         // Three-phase power in kW at 400 V: I·√3·0.4, e.g. 35 A gives about 24.25. Appliance power
         // is therefore compared as kW.
-        double limit = ParseRatedPower(unit.GetFuse()) * Math.Sqrt(3) * 0.4;
+        double limit = ParseRatedPower(unit.Fuse) * Math.Sqrt(3) * 0.4;
         // The small tolerance keeps a load exactly equal to the limit from being reported as
         // exceeding it.
         return demand > limit + 1e-9;
@@ -156,23 +156,23 @@ public static class Pricing
 
         // Geräte gleicher Bezeichnung und Leistung werden zu einer Zeile zusammengefasst.
         var groups = new Dictionary<(string, double), LineItem>();
-        foreach (Floor floor in project.GetFloors())
+        foreach (Floor floor in project.Floors)
         {
-            if (floor?.GetUnits() == null)
+            if (floor?.Units == null)
             {
                 continue;
             }
 
-            foreach (Unit unit in floor.GetUnits())
+            foreach (Unit unit in floor.Units)
             {
-                if (unit?.GetAppliances() == null)
+                if (unit?.Appliances == null)
                 {
                     continue;
                 }
 
                 // Anzahl gleichartiger Wohnungen; negative Werte zählen als 0.
-                int unitCount = Math.Max(0, unit.GetCount());
-                foreach (Appliance appliance in unit.GetAppliances())
+                int unitCount = Math.Max(0, unit.Count);
+                foreach (Appliance appliance in unit.Appliances)
                 {
                     if (appliance == null)
                     {
@@ -181,20 +181,20 @@ public static class Pricing
 
                     // Appliance quantity is multiplied by the number of identical units, so a unit
                     // with count 4 and 2 heaters adds 8.
-                    int count = Math.Max(0, appliance.GetQuantity()) * unitCount;
-                    if (appliance.GetInstant())
+                    int count = Math.Max(0, appliance.Quantity) * unitCount;
+                    if (appliance.Instant)
                     {
                         // Only instant appliances count toward ConsumerCount, but every appliance
                         // is still grouped and priced below.
                         estimate.ConsumerCount = estimate.ConsumerCount + count;
                     }
 
-                    var key = (appliance.GetName() ?? "", appliance.GetPower());
+                    var key = (appliance.Name ?? "", appliance.Power);
                     if (!groups.TryGetValue(key, out LineItem? item))
                     {
                         // UnitPrice holds the appliance power, so Total and the sums built from it
                         // are power values, not money.
-                        item = new LineItem { Description = appliance.GetName() ?? "", UnitPrice = appliance.GetPower() };
+                        item = new LineItem { Description = appliance.Name ?? "", UnitPrice = appliance.Power };
                         groups[key] = item;
                     }
 
@@ -237,20 +237,20 @@ public static class Pricing
 
         // Wohnungen zählen, deren Geräteleistung die Absicherung übersteigt (siehe ExceedsLoadLimit).
         int overloadedUnits = 0;
-        foreach (Floor floor in project.GetFloors())
+        foreach (Floor floor in project.Floors)
         {
-            if (floor?.GetUnits() == null)
+            if (floor?.Units == null)
             {
                 continue;
             }
 
-            foreach (Unit unit in floor.GetUnits())
+            foreach (Unit unit in floor.Units)
             {
                 if (unit != null && ExceedsLoadLimit(unit))
                 {
                     // Overloaded units are weighted by their count, matching the count weighting
                     // used for consumers.
-                    overloadedUnits += Math.Max(0, unit.GetCount());
+                    overloadedUnits += Math.Max(0, unit.Count);
                 }
             }
         }
@@ -279,19 +279,19 @@ public static class ProjectStorage
     {
         string json = File.ReadAllText(path);
         Project project = System.Text.Json.JsonSerializer.Deserialize<Project>(json, Options) ?? Project.CreateProject("Neues Projekt");
-        foreach (Floor wohnung in project.GetFloors())
+        foreach (Floor wohnung in project.Floors)
         {
             // Files with appliances stored directly on a floor and no units are converted into one
             // unit named "WE 1" holding them, and the floor list is cleared so they are not
             // counted twice.
-            if (wohnung.GetUnits().Count == 0)
+            if (wohnung.Units.Count == 0)
             {
                 if (wohnung.Appliances?.Count > 0)
                 {
                     var unit = new Unit();
-                    unit.SetName("WE 1");
-                    unit.SetAppliances(wohnung.Appliances);
-                    wohnung.GetUnits().Add(unit);
+                    unit.Name = "WE 1";
+                    unit.Appliances = wohnung.Appliances;
+                    wohnung.Units.Add(unit);
                     wohnung.Appliances = null;
                 }
             }

@@ -8,13 +8,8 @@ namespace App.Dle
     public class Project
     {
         public string Name { get; set; } = "Neues Projekt";
-        public string GetName() => Name;
-        public void SetName(string name) => Name = name;
         public int Version { get; set; } = 1;
-        public int GetVersion() => Version;
-        public void SetVersion(int version) => Version = version;
         public List<Floor> Floors { get; set; } = new List<Floor>();
-        public List<Floor> GetFloors() => Floors;
 
         public Project() { }
 
@@ -42,10 +37,7 @@ namespace App.Dle
         private List<Appliance> _appliances;
 
         public string Name { get; set; } = "";
-        public string GetName() => Name;
-        public void SetName(string name) => Name = name;
         public List<Unit> Units { get; set; } = new List<Unit>();
-        public List<Unit> GetUnits() => Units;
 
         /// <summary>
         /// Left out of written JSON while null, so floors without their own draw points serialize
@@ -63,20 +55,12 @@ namespace App.Dle
     public class Unit
     {
         public string Name { get; set; } = "WE 1";
-        public string GetName() => Name;
-        public void SetName(string name) => Name = name;
         /// <summary>
         /// Number of identical units this entry stands for.
         /// </summary>
         public int Count { get; set; } = 1;
-        public int GetCount() => Count;
-        public void SetCount(int count) => Count = count;
         public string Fuse { get; set; } = "40 A";
-        public string GetFuse() => Fuse;
-        public void SetFuse(string fuse) => Fuse = fuse;
         public List<Appliance> Appliances { get; set; } = new List<Appliance>();
-        public List<Appliance> GetAppliances() => Appliances;
-        public void SetAppliances(List<Appliance> appliances) => Appliances = appliances;
 
         /// <summary>Creates a unit with a single shower as its draw point.</summary>
         public static Unit CreateUnit(string name = "WE 1")
@@ -103,20 +87,10 @@ namespace App.Dle
     public class Appliance
     {
         public string Name { get; set; } = "";
-        public string GetName() => Name;
-        public void SetName(string name) => Name = name;
         public int Quantity { get; set; } = 1;
-        public int GetQuantity() => Quantity;
-        public void SetQuantity(int quantity) => Quantity = quantity;
         /// <summary>Anschlussleistung der Entnahmestelle (kW).</summary>
         public double Power { get; set; } = 24.0;
-        public double GetPower() => Power;
-        public void SetPower(double power) => Power = power;
         public string Model { get; set; } = "";
-        public string GetModel() => Model;
-        public void SetModel(string model) => Model = model;
         public bool Instant { get; set; }
-        public bool GetInstant() => Instant;
-        public void SetInstant(bool instant) => Instant = instant;
     }
 }

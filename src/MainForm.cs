@@ -139,7 +139,7 @@ public class MainForm : Form
         projektNameBox.TextChanged += (s, ev) =>
         {
             if (sperrUpdate || projekt is null) { return; }
-            projekt.SetName(projektNameBox.Text);
+            projekt.Name = projektNameBox.Text;
             if (baumWE.Nodes.Count > 0) { baumWE.Nodes[0].Text = ProjektKnotenText(); }
             AlsGeaendertMarkieren();
         };
@@ -149,7 +149,7 @@ public class MainForm : Form
         strangeBox.ValueChanged += (s, ev) =>
         {
             if (sperrUpdate || projekt is null) { return; }
-            projekt.SetVersion((int)strangeBox.Value);
+            projekt.Version = (int)strangeBox.Value;
             AlsGeaendertMarkieren();
             Berechnen();
         };
@@ -307,10 +307,10 @@ public class MainForm : Form
         txtEtageBezeichnung.TextChanged += (s, ev) =>
         {
             if (sperrUpdate || aktuelleEtage is null) { return; }
-            aktuelleEtage.SetName(txtEtageBezeichnung.Text);
+            aktuelleEtage.Name = txtEtageBezeichnung.Text;
             // The selected node is the floor's node, because this panel is visible only while a
             // floor is selected.
-            if (baumWE.SelectedNode is not null) { baumWE.SelectedNode.Text = aktuelleEtage.GetName(); }
+            if (baumWE.SelectedNode is not null) { baumWE.SelectedNode.Text = aktuelleEtage.Name; }
             AlsGeaendertMarkieren();
         };
         var lblHint = new System.Windows.Forms.Label { Text = "Hinweis: Mit \"+ WE\" können Sie eine Wohneinheit zu dieser Etage hinzufügen.", AutoSize = true, ForeColor = Color.Gray, Location = new Point(10, 100) };
@@ -334,7 +334,7 @@ public class MainForm : Form
         txtWeBezeichnung.TextChanged += (s, ev) =>
         {
             if (sperrUpdate || aktuelleWe is null) { return; }
-            aktuelleWe.SetName(txtWeBezeichnung.Text);
+            aktuelleWe.Name = txtWeBezeichnung.Text;
             if (baumWE.SelectedNode is not null)
             {
                 // Renaming does not change the load, but the node text is rebuilt with the warning
@@ -349,7 +349,7 @@ public class MainForm : Form
         nudWeAnzahl.ValueChanged += (s, ev) =>
         {
             if (sperrUpdate || aktuelleWe is null) { return; }
-            aktuelleWe.SetCount((int)nudWeAnzahl.Value);
+            aktuelleWe.Count = (int)nudWeAnzahl.Value;
             AktualisiereAnzeigeKnoten();
             AlsGeaendertMarkieren();
             Berechnen();
@@ -360,7 +360,7 @@ public class MainForm : Form
         cbxWeAbsicherung.TextChanged += (s, ev) =>
         {
             if (sperrUpdate || aktuelleWe is null) { return; }
-            aktuelleWe.SetFuse(cbxWeAbsicherung.Text);
+            aktuelleWe.Fuse = cbxWeAbsicherung.Text;
             AlsGeaendertMarkieren();
             Berechnen();
         };
@@ -390,7 +390,7 @@ public class MainForm : Form
         cbxRaumTyp = new System.Windows.Forms.ComboBox { Location = new System.Drawing.Point(100, 56), Width = 190, DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDown };
         foreach (ApplianceType rt in ApplianceType.Catalog)
         {
-            cbxRaumTyp.Items.Add(rt.GetName());
+            cbxRaumTyp.Items.Add(rt.Name);
         }
         cbxRaumTyp.SelectedIndexChanged += (s, ev) =>
         {
@@ -400,11 +400,11 @@ public class MainForm : Form
             if (aktuellerRaum is null) { return; }
             var bezeichnung = cbxRaumTyp.SelectedItem as string;
             if (bezeichnung is null) { return; }
-            aktuellerRaum.SetName(bezeichnung);
+            aktuellerRaum.Name = bezeichnung;
             var selected = ApplianceType.FindByName(bezeichnung);
             // Picking a catalog room type also switches the device to that type's default model
             // and power.
-            if (selected is not null) { WaehleGeraet(selected.GetModel(), selected.GetPower()); }
+            if (selected is not null) { WaehleGeraet(selected.Model, selected.Power); }
             AktualisiereAnzeigeKnoten();
             AlsGeaendertMarkieren();
             Berechnen();
@@ -415,7 +415,7 @@ public class MainForm : Form
             // This handles only typed, free text names. Catalog selections go through
             // SelectedIndexChanged, so a name is never stored twice.
             if (cbxRaumTyp.SelectedIndex >= 0) { return; }
-            aktuellerRaum.SetName(cbxRaumTyp.Text);
+            aktuellerRaum.Name = cbxRaumTyp.Text;
             AktualisiereAnzeigeKnoten();
             AlsGeaendertMarkieren();
             Berechnen();
@@ -426,7 +426,7 @@ public class MainForm : Form
         nudRaumAnzahl.ValueChanged += (s, ev) =>
         {
             if (sperrUpdate || aktuellerRaum is null) { return; }
-            aktuellerRaum.SetQuantity((int)nudRaumAnzahl.Value);
+            aktuellerRaum.Quantity = (int)nudRaumAnzahl.Value;
             AktualisiereAnzeigeKnoten();
             AlsGeaendertMarkieren();
             Berechnen();
@@ -444,9 +444,9 @@ public class MainForm : Form
             if (sperrUpdate || aktuellerRaum is null) { return; }
             if (cbxRaumGeraet.SelectedItem is HeaterOutput gz)
             {
-                aktuellerRaum.SetPower(gz.Kilowatts);
-                aktuellerRaum.SetModel(gz.ToString());
-                aktuellerRaum.SetInstant(gz.IsInstant);
+                aktuellerRaum.Power = gz.Kilowatts;
+                aktuellerRaum.Model = gz.ToString();
+                aktuellerRaum.Instant = gz.IsInstant;
                 AktualisiereAnzeigeKnoten();
                 AlsGeaendertMarkieren();
                 Berechnen();
@@ -594,7 +594,7 @@ public class MainForm : Form
         var ziel = dateipfad;
         if (unter || string.IsNullOrEmpty(ziel))
         {
-            using var dlg = new SaveFileDialog { Filter = "DLE-Projektdateien (*.dleproj)|*.dleproj", Title = "Projekt speichern", FileName = Dateiname(projekt?.GetName()) + ".dleproj" };
+            using var dlg = new SaveFileDialog { Filter = "DLE-Projektdateien (*.dleproj)|*.dleproj", Title = "Projekt speichern", FileName = Dateiname(projekt?.Name) + ".dleproj" };
             if (dlg.ShowDialog(this) != DialogResult.OK) { return false; }
             ziel = dlg.FileName;
         }
@@ -651,12 +651,12 @@ public class MainForm : Form
         // The fields are filled under the lock so their change handlers do not write back to the
         // project or mark it as changed.
         sperrUpdate = true;
-        projektNameBox.Text = projekt.GetName();
+        projektNameBox.Text = projekt.Name;
         // Clamped to the box range 1..99, because assigning a Value outside Minimum..Maximum makes
         // NumericUpDown throw; Minimum, raised by Berechnen for the previous project, starts at 1
         // again.
         strangeBox.Minimum = 1;
-        strangeBox.Value = Math.Max(1, Math.Min(99, projekt.GetVersion()));
+        strangeBox.Value = Math.Max(1, Math.Min(99, projekt.Version));
         sperrUpdate = false;
         // The tree is built after the lock is released. Selecting the first floor then runs
         // BaumAusgewaehlt, which sets the lock itself.
@@ -669,15 +669,15 @@ public class MainForm : Form
         baumWE.BeginUpdate();
         baumWE.Nodes.Clear();
         var wurzel = new TreeNode(ProjektKnotenText()) { Tag = projekt };
-        foreach (Floor etage in projekt.GetFloors())
+        foreach (Floor etage in projekt.Floors)
         {
-            var etageKnoten = new TreeNode(etage.GetName()) { Tag = etage };
-            foreach (Unit we in etage.GetUnits())
+            var etageKnoten = new TreeNode(etage.Name) { Tag = etage };
+            foreach (Unit we in etage.Units)
             {
                 bool warnung = Pricing.ExceedsLoadLimit(we);
                 var weKnoten = new TreeNode(WeKnotenText(we, warnung)) { Tag = we };
                 if (warnung) { weKnoten.ForeColor = Color.DarkOrange; }
-                foreach (Appliance raum in we.GetAppliances())
+                foreach (Appliance raum in we.Appliances)
                 {
                     weKnoten.Nodes.Add(new TreeNode(RaumKnotenText(raum)) { Tag = raum });
                 }
@@ -708,14 +708,14 @@ public class MainForm : Form
 
     private string ProjektKnotenText()
     {
-        return "Projekt: " + (string.IsNullOrWhiteSpace(projekt?.GetName()) ? "(unbenannt)" : projekt.GetName());
+        return "Projekt: " + (string.IsNullOrWhiteSpace(projekt?.Name) ? "(unbenannt)" : projekt.Name);
     }
 
     private static string WeKnotenText(Unit we, bool warnung = false)
     {
         // The multiplier is shown only for counts above 1, so one unit reads "WE 1" and three read
         // "WE 1  (3×)".
-        string text = we.GetCount() > 1 ? string.Format("{0}  ({1}×)", we.GetName(), we.GetCount()) : we.GetName();
+        string text = we.Count > 1 ? string.Format("{0}  ({1}×)", we.Name, we.Count) : we.Name;
         if (!warnung) { return text; }
         return "⚠  " + text;
     }
@@ -724,8 +724,8 @@ public class MainForm : Form
     {
         // Without a model name, the label falls back to the power, for example 21 kW gives "E-DLH
         // 21 kW".
-        string geraet = !string.IsNullOrWhiteSpace(raum.GetModel()) ? raum.GetModel() : "E-DLH " + raum.GetPower().ToString("0.#", CultureInfo.CurrentCulture) + " kW";
-        return string.Format(CultureInfo.CurrentCulture, "{0} – {1}× {2}", string.IsNullOrWhiteSpace(raum.GetName()) ? "(Raumtyp?)" : raum.GetName(), raum.GetQuantity(), geraet);
+        string geraet = !string.IsNullOrWhiteSpace(raum.Model) ? raum.Model : "E-DLH " + raum.Power.ToString("0.#", CultureInfo.CurrentCulture) + " kW";
+        return string.Format(CultureInfo.CurrentCulture, "{0} – {1}× {2}", string.IsNullOrWhiteSpace(raum.Name) ? "(Raumtyp?)" : raum.Name, raum.Quantity, geraet);
     }
 
     private void AktualisiereAnzeigeKnoten()
@@ -745,7 +745,7 @@ public class MainForm : Form
         }
         if (baumWE.SelectedNode.Tag is Floor etage)
         {
-            baumWE.SelectedNode.Text = etage.GetName();
+            baumWE.SelectedNode.Text = etage.Name;
         }
     }
 
@@ -818,7 +818,7 @@ public class MainForm : Form
         pnlRaumEigenschaften.Visible = false;
         pnlWeEigenschaften.Visible = false;
         pnlEtageEigenschaften.Visible = true;
-        txtEtageBezeichnung.Text = etage.GetName();
+        txtEtageBezeichnung.Text = etage.Name;
         sperrUpdate = false;
     }
 
@@ -832,13 +832,13 @@ public class MainForm : Form
         pnlRaumEigenschaften.Visible = false;
         pnlEtageEigenschaften.Visible = false;
         pnlWeEigenschaften.Visible = true;
-        txtWeBezeichnung.Text = we.GetName();
+        txtWeBezeichnung.Text = we.Name;
         // The stored count is clamped to 1..999 before assignment, because an out-of-range Value
         // throws.
-        nudWeAnzahl.Value = Math.Min(nudWeAnzahl.Maximum, Math.Max(nudWeAnzahl.Minimum, (decimal)we.GetCount()));
+        nudWeAnzahl.Value = Math.Min(nudWeAnzahl.Maximum, Math.Max(nudWeAnzahl.Minimum, (decimal)we.Count));
         // An empty fuse value shows "40 A". Under the lock this default is not written back to the
         // unit.
-        cbxWeAbsicherung.Text = string.IsNullOrEmpty(we.GetFuse()) ? "40 A" : we.GetFuse();
+        cbxWeAbsicherung.Text = string.IsNullOrEmpty(we.Fuse) ? "40 A" : we.Fuse;
         sperrUpdate = false;
     }
 
@@ -857,7 +857,7 @@ public class MainForm : Form
         int index = -1;
         for (int i = 0; i < cbxRaumTyp.Items.Count; i++)
         {
-            if (string.Equals((string)cbxRaumTyp.Items[i], raum.GetName(), StringComparison.OrdinalIgnoreCase))
+            if (string.Equals((string)cbxRaumTyp.Items[i], raum.Name, StringComparison.OrdinalIgnoreCase))
             {
                 index = i;
                 break;
@@ -872,11 +872,11 @@ public class MainForm : Form
             // SelectedIndex −1 must be set before Text, otherwise the previous room type would
             // stay selected.
             cbxRaumTyp.SelectedIndex = -1;
-            cbxRaumTyp.Text = raum.GetName() ?? "";
+            cbxRaumTyp.Text = raum.Name ?? "";
         }
         // The quantity is clamped to the box range 0..9999.
-        nudRaumAnzahl.Value = Math.Min(nudRaumAnzahl.Maximum, Math.Max(nudRaumAnzahl.Minimum, (decimal)raum.GetQuantity()));
-        WaehleGeraet(raum.GetModel(), raum.GetPower());
+        nudRaumAnzahl.Value = Math.Min(nudRaumAnzahl.Maximum, Math.Max(nudRaumAnzahl.Minimum, (decimal)raum.Quantity));
+        WaehleGeraet(raum.Model, raum.Power);
         sperrUpdate = false;
     }
 
@@ -921,9 +921,9 @@ public class MainForm : Form
         // power and instant flag of the chosen entry.
         if (aktuellerRaum is not null && cbxRaumGeraet.SelectedItem is HeaterOutput gewaehlt)
         {
-            aktuellerRaum.SetPower(gewaehlt.Kilowatts);
-            aktuellerRaum.SetModel(gewaehlt.ToString());
-            aktuellerRaum.SetInstant(gewaehlt.IsInstant);
+            aktuellerRaum.Power = gewaehlt.Kilowatts;
+            aktuellerRaum.Model = gewaehlt.ToString();
+            aktuellerRaum.Instant = gewaehlt.IsInstant;
         }
     }
 
@@ -935,9 +935,9 @@ public class MainForm : Form
         string? name = Eingabe("Neue Etage", "Bezeichnung der Etage:", "Neue Etage");
         if (name is null) { return; }
         var etage = new Floor();
-        etage.SetName(name);
-        etage.GetUnits().Add(Unit.CreateUnit("WE 1"));
-        projekt.GetFloors().Add(etage);
+        etage.Name = name;
+        etage.Units.Add(Unit.CreateUnit("WE 1"));
+        projekt.Floors.Add(etage);
         AlsGeaendertMarkieren();
         BaumAufbauen(false);
         WaehleKnoten(etage);
@@ -954,11 +954,11 @@ public class MainForm : Form
         }
         // The suggested name is one past the current count. It can repeat an existing name after
         // deletions.
-        int nummer = etage.GetUnits().Count + 1;
+        int nummer = etage.Units.Count + 1;
         string? name = Eingabe("Neue Wohneinheit", "Bezeichnung der Wohneinheit:", "WE " + nummer.ToString());
         if (name is null) { return; }
         Unit we = Unit.CreateUnit(name);
-        etage.GetUnits().Add(we);
+        etage.Units.Add(we);
         AlsGeaendertMarkieren();
         BaumAufbauen(false);
         WaehleKnoten(we);
@@ -975,12 +975,12 @@ public class MainForm : Form
         }
         var raum = new Appliance();
         // A new room takes the first catalog type, so the catalog must not be empty.
-        raum.SetName(ApplianceType.Catalog[0].GetName());
-        raum.SetQuantity(1);
-        raum.SetPower(ApplianceType.Catalog[0].GetPower());
-        raum.SetModel(ApplianceType.Catalog[0].GetModel());
-        raum.SetInstant(ApplianceType.Catalog[0].IsInstant);
-        we.GetAppliances().Add(raum);
+        raum.Name = ApplianceType.Catalog[0].Name;
+        raum.Quantity = 1;
+        raum.Power = ApplianceType.Catalog[0].Power;
+        raum.Model = ApplianceType.Catalog[0].Model;
+        raum.Instant = ApplianceType.Catalog[0].IsInstant;
+        we.Appliances.Add(raum);
         AlsGeaendertMarkieren();
         BaumAufbauen(false);
         WaehleKnoten(raum);
@@ -992,9 +992,9 @@ public class MainForm : Form
         TreeNode? knoten = baumWE.SelectedNode;
         if (knoten?.Tag is Unit we)
         {
-            string? name = Eingabe("Wohneinheit umbenennen", "Neue Bezeichnung:", we.GetName());
+            string? name = Eingabe("Wohneinheit umbenennen", "Neue Bezeichnung:", we.Name);
             if (name is null) { return; }
-            we.SetName(name);
+            we.Name = name;
             // The node text is set to the bare name, so the count and warning prefix show again
             // only after the next refresh.
             knoten.Text = name;
@@ -1004,9 +1004,9 @@ public class MainForm : Form
         }
         if (knoten?.Tag is Floor etage)
         {
-            string? name = Eingabe("Etage umbenennen", "Neue Bezeichnung:", etage.GetName());
+            string? name = Eingabe("Etage umbenennen", "Neue Bezeichnung:", etage.Name);
             if (name is null) { return; }
-            etage.SetName(name);
+            etage.Name = name;
             knoten.Text = name;
             if (pnlEtageEigenschaften.Visible) { txtEtageBezeichnung.Text = name; }
             AlsGeaendertMarkieren();
@@ -1014,9 +1014,9 @@ public class MainForm : Form
         }
         if (knoten?.Tag is Project)
         {
-            string? name = Eingabe("Projekt umbenennen", "Neuer Projektname:", projekt.GetName());
+            string? name = Eingabe("Projekt umbenennen", "Neuer Projektname:", projekt.Name);
             if (name is null) { return; }
-            projekt.SetName(name);
+            projekt.Name = name;
             projektNameBox.Text = name;
             knoten.Text = ProjektKnotenText();
             AlsGeaendertMarkieren();
@@ -1034,17 +1034,17 @@ public class MainForm : Form
         if (knoten.Tag is Appliance raum)
         {
             if (MessageBox.Show(this, "Raum löschen?", "Bestätigen", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) { return; }
-            (knoten.Parent?.Tag as Unit)?.GetAppliances().Remove(raum);
+            (knoten.Parent?.Tag as Unit)?.Appliances.Remove(raum);
         }
         else if (knoten.Tag is Unit we)
         {
-            if (MessageBox.Show(this, "Wohneinheit \"" + we.GetName() + "\" mit allen Räumen löschen?", "Bestätigen", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) { return; }
-            (knoten.Parent?.Tag as Floor)?.GetUnits().Remove(we);
+            if (MessageBox.Show(this, "Wohneinheit \"" + we.Name + "\" mit allen Räumen löschen?", "Bestätigen", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) { return; }
+            (knoten.Parent?.Tag as Floor)?.Units.Remove(we);
         }
         else if (knoten.Tag is Floor etage)
         {
-            if (MessageBox.Show(this, "Etage \"" + etage.GetName() + "\" mit allen Wohneinheiten löschen?", "Bestätigen", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) { return; }
-            projekt.GetFloors().Remove(etage);
+            if (MessageBox.Show(this, "Etage \"" + etage.Name + "\" mit allen Wohneinheiten löschen?", "Bestätigen", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) { return; }
+            projekt.Floors.Remove(etage);
         }
         else
         {
@@ -1063,8 +1063,8 @@ public class MainForm : Form
         {
             // A unit is copied only inside its own floor.
             if (knoten.Parent?.Tag is not Floor etage) { return; }
-            Unit kopie = KopiereWe(we, we.GetName() + " (Kopie)");
-            etage.GetUnits().Add(kopie);
+            Unit kopie = KopiereWe(we, we.Name + " (Kopie)");
+            etage.Units.Add(kopie);
             AlsGeaendertMarkieren();
             BaumAufbauen(false);
             WaehleKnoten(kopie);
@@ -1073,8 +1073,8 @@ public class MainForm : Form
         }
         if (knoten?.Tag is Floor quelle)
         {
-            Floor kopie = KopiereEtage(quelle, quelle.GetName() + " (Kopie)");
-            projekt.GetFloors().Add(kopie);
+            Floor kopie = KopiereEtage(quelle, quelle.Name + " (Kopie)");
+            projekt.Floors.Add(kopie);
             AlsGeaendertMarkieren();
             BaumAufbauen(false);
             WaehleKnoten(kopie);
@@ -1088,19 +1088,18 @@ public class MainForm : Form
     private static Unit KopiereWe(Unit quelle, string name)
     {
         var kopie = new Unit();
-        kopie.SetName(name);
-        kopie.SetCount(quelle.GetCount());
-        kopie.SetFuse(quelle.GetFuse());
-        foreach (Appliance raum in quelle.GetAppliances())
+        kopie.Name = name;
+        kopie.Count = quelle.Count;
+        kopie.Fuse = quelle.Fuse;
+        foreach (Appliance raum in quelle.Appliances)
         {
-            List<Appliance> raeume = kopie.GetAppliances();
             var raumKopie = new Appliance();
-            raumKopie.SetName(raum.GetName());
-            raumKopie.SetQuantity(raum.GetQuantity());
-            raumKopie.SetPower(raum.GetPower());
-            raumKopie.SetModel(raum.GetModel());
-            raumKopie.SetInstant(raum.GetInstant());
-            raeume.Add(raumKopie);
+            raumKopie.Name = raum.Name;
+            raumKopie.Quantity = raum.Quantity;
+            raumKopie.Power = raum.Power;
+            raumKopie.Model = raum.Model;
+            raumKopie.Instant = raum.Instant;
+            kopie.Appliances.Add(raumKopie);
         }
         return kopie;
     }
@@ -1108,11 +1107,11 @@ public class MainForm : Form
     private static Floor KopiereEtage(Floor quelle, string name)
     {
         var kopie = new Floor();
-        kopie.SetName(name);
-        foreach (Unit we in quelle.GetUnits())
+        kopie.Name = name;
+        foreach (Unit we in quelle.Units)
         {
             // Units in a copied floor keep their names. Only the floor gets the "(Kopie)" suffix.
-            kopie.GetUnits().Add(KopiereWe(we, we.GetName()));
+            kopie.Units.Add(KopiereWe(we, we.Name));
         }
         return kopie;
     }
@@ -1136,7 +1135,7 @@ public class MainForm : Form
         if (knoten.Tag is Appliance && knoten.Parent?.Tag is Unit elternWe) { return elternWe; }
         // A floor with exactly one unit counts as selecting that unit. With more than one it is
         // ambiguous and null is returned.
-        if (knoten.Tag is Floor etage && etage.GetUnits().Count == 1) { return etage.GetUnits()[0]; }
+        if (knoten.Tag is Floor etage && etage.Units.Count == 1) { return etage.Units[0]; }
         return null;
     }
 
@@ -1217,12 +1216,12 @@ public class MainForm : Form
         if (projekt is null) { return; }
         Estimate ergebnis = Pricing.BuildEstimate(projekt);
         int weGesamt = 0;
-        foreach (Floor etage in projekt.GetFloors())
+        foreach (Floor etage in projekt.Floors)
         {
-            foreach (Unit we in etage.GetUnits())
+            foreach (Unit we in etage.Units)
             {
                 // Negative counts are not allowed to reduce the total.
-                weGesamt += Math.Max(0, we.GetCount());
+                weGesamt += Math.Max(0, we.Count);
             }
         }
         lblWe.Text = string.Format("Wohneinheiten (WE) gesamt: {0}", weGesamt);
@@ -1235,15 +1234,15 @@ public class MainForm : Form
         // its ValueChanged handler does not call Berechnen again, so the controller count is
         // pushed to the project explicitly.
         strangeBox.Minimum = ergebnis.ControllerCount;
-        if (projekt.GetVersion() < ergebnis.ControllerCount)
+        if (projekt.Version < ergebnis.ControllerCount)
         {
             strangeBox.Value = ergebnis.ControllerCount;
             // The stored value is kept in step with the box, because the ValueChanged handler that
             // would normally store it is suppressed by sperrUpdate.
-            projekt.SetVersion(ergebnis.ControllerCount);
+            projekt.Version = ergebnis.ControllerCount;
         }
         sperrUpdate = false;
-        chart.UpdateSummary(ergebnis.ConsumerCount, ergebnis.DirectUnits, projekt.GetVersion(), ergebnis.ControllerCount);
+        chart.UpdateSummary(ergebnis.ConsumerCount, ergebnis.DirectUnits, projekt.Version, ergebnis.ControllerCount);
         AktualisiereWeKnoten();
         // The order must match the variant row index in ErstelleZusammenfassung: index 0
         // PeakDemand, 1 Cost, 2 Energy, 3 Power, 4 Subtotal. Only indexes 2 and 4 have labels, so

@@ -29,7 +29,7 @@ namespace App.Dle
         {
             project = currentProject;
             estimate = currentEstimate;
-            var document = new PrintDocument { DocumentName = "DLE – " + currentProject.GetName() };
+            var document = new PrintDocument { DocumentName = "DLE – " + currentProject.Name };
             document.BeginPrint += delegate { pageNumber = 1; pageOffset = 0; };
             document.PrintPage += delegate (object sender, PrintPageEventArgs args) { args.HasMorePages = DrawPage(args.Graphics, args.MarginBounds); };
             // Page ranges and selection are switched off, so the report is always printed whole.
@@ -42,7 +42,7 @@ namespace App.Dle
         {
             project = currentProject;
             estimate = currentEstimate;
-            var document = new PrintDocument { DocumentName = "DLE – " + currentProject.GetName() };
+            var document = new PrintDocument { DocumentName = "DLE – " + currentProject.Name };
             document.BeginPrint += delegate { pageNumber = 1; pageOffset = 0; };
             document.PrintPage += delegate (object sender, PrintPageEventArgs args) { args.HasMorePages = DrawPage(args.Graphics, args.MarginBounds); };
 
@@ -117,7 +117,7 @@ namespace App.Dle
                              headerFont, Brushes.DimGray, left, y + 12);
                 // The project name and date are right-aligned on the same lines as the left-hand
                 // header text.
-                graphics.DrawString(project.GetName(), companyFont, Brushes.Black,
+                graphics.DrawString(project.Name, companyFont, Brushes.Black,
                              new RectangleF(left, y, width, 13), rightAlign);
                 graphics.DrawString("Datum: " + DateTime.Now.ToString("dd.MM.yyyy", culture), headerFont, Brushes.DimGray,
                              new RectangleF(left, y + 12, width, 13), rightAlign);
@@ -132,9 +132,9 @@ namespace App.Dle
 
                 // The unit count adds each unit's multiplier and treats a negative count as zero.
                 int unitTotal = 0;
-                foreach (var countFloor in project.GetFloors())
-                    foreach (var countUnit in countFloor.GetUnits())
-                        unitTotal += Math.Max(0, countUnit.GetCount());
+                foreach (var countFloor in project.Floors)
+                    foreach (var countUnit in countFloor.Units)
+                        unitTotal += Math.Max(0, countUnit.Count);
 
                 graphics.DrawString(string.Format(culture,
                     "WE gesamt: {0}     |     Installierte Gesamtleistung: {1:N1} kW     |     Steuerbare DLE: {2}     |     Cluster: {3}",
@@ -143,7 +143,7 @@ namespace App.Dle
 
                 // The larger of the two counts is shown, so the printed number is never below
                 // ControllerCount.
-                int lineCount = Math.Max(project.GetVersion(), estimate.ControllerCount);
+                int lineCount = Math.Max(project.Version, estimate.ControllerCount);
                 string lineText = string.Format("Installationsstränge: {0}", lineCount);
                 // The meter count is shown only when it is positive.
                 if (estimate.DirectUnits > 0)
@@ -163,20 +163,20 @@ namespace App.Dle
                 {
                     using var trimFormat = new StringFormat { Trimming = StringTrimming.EllipsisCharacter };
 
-                    foreach (Floor floor in project.GetFloors())
+                    foreach (Floor floor in project.Floors)
                     {
                         FitRow(graphics, y, rowHeight);
                         graphics.FillRectangle(floorBrush, left, y, width, rowHeight);
                         graphics.DrawRectangle(gridPen, left, y, width, rowHeight);
-                        graphics.DrawString(floor.GetName(), boldSmallFont, Brushes.Black, left + 4, y + 2);
+                        graphics.DrawString(floor.Name, boldSmallFont, Brushes.Black, left + 4, y + 2);
                         y += rowHeight;
 
-                        foreach (Unit unit in floor.GetUnits())
+                        foreach (Unit unit in floor.Units)
                         {
                             // The multiplier is shown only when a unit stands for more than one
                             // dwelling.
-                            string unitText = unit.GetCount() > 1 ? string.Format("{0}  (×{1}, {2})", unit.GetName(), unit.GetCount(), unit.GetFuse())
-                                                   : string.Format("{0}  ({1})", unit.GetName(), unit.GetFuse());
+                            string unitText = unit.Count > 1 ? string.Format("{0}  (×{1}, {2})", unit.Name, unit.Count, unit.Fuse)
+                                                   : string.Format("{0}  ({1})", unit.Name, unit.Fuse);
                             FitRow(graphics, y, rowHeight);
                             graphics.FillRectangle(unitBrush, left + unitIndent, y, width - unitIndent, rowHeight);
                             graphics.DrawRectangle(gridPen, left + unitIndent, y, width - unitIndent, rowHeight);
@@ -184,11 +184,11 @@ namespace App.Dle
                             y += rowHeight;
 
                             bool alternate = false;
-                            foreach (Appliance appliance in unit.GetAppliances())
+                            foreach (Appliance appliance in unit.Appliances)
                             {
                                 // Appliances with a quantity of zero get no row and do not toggle
                                 // the row shading.
-                                if (appliance.GetQuantity() == 0) continue;
+                                if (appliance.Quantity == 0) continue;
                                 using (SolidBrush rowBrush = alternate
                                     ? new SolidBrush(Color.FromArgb(248, 249, 252))
                                     : new SolidBrush(Color.White))
@@ -199,15 +199,15 @@ namespace App.Dle
 
                                     // Without a model name, a label is built from the power. For
                                     // example, 21 gives "E-DLH 21 kW".
-                                    string model = !string.IsNullOrEmpty(appliance.GetModel())
-                                        ? appliance.GetModel()
-                                        : string.Format(culture, "E-DLH {0:0.#} kW", appliance.GetPower());
+                                    string model = !string.IsNullOrEmpty(appliance.Model)
+                                        ? appliance.Model
+                                        : string.Format(culture, "E-DLH {0:0.#} kW", appliance.Power);
                                     // A count of zero or less is treated as one here, whereas the
                                     // unit total above treats it as zero. For example, 2
                                     // appliances in a unit with ×3 gives 6.
-                                    int count = appliance.GetQuantity() * Math.Max(1, unit.GetCount());
+                                    int count = appliance.Quantity * Math.Max(1, unit.Count);
 
-                                    graphics.DrawString(appliance.GetName(), smallFont, Brushes.Black,
+                                    graphics.DrawString(appliance.Name, smallFont, Brushes.Black,
                                                  new RectangleF(left + applianceIndent + 3, y + 1, nameWidth - 3, rowHeight - 2), trimFormat);
                                     graphics.DrawString(count + "×", smallFont, Brushes.Black,
                                                  new RectangleF(left + applianceIndent + nameWidth, y + 1, countWidth, rowHeight - 2), rightAlign);
@@ -215,7 +215,7 @@ namespace App.Dle
                                                  new RectangleF(left + applianceIndent + nameWidth + countWidth + 2, y + 1, modelWidth - 4, rowHeight - 2), trimFormat);
                                     // The row power is count times unit power. For example, 6 × 21
                                     // kW gives 126.0 kW.
-                                    graphics.DrawString((count * appliance.GetPower()).ToString("N1", culture) + " kW", smallFont, Brushes.Black,
+                                    graphics.DrawString((count * appliance.Power).ToString("N1", culture) + " kW", smallFont, Brushes.Black,
                                                  new RectangleF(left + width - powerWidth, y + 1, powerWidth - 2, rowHeight - 2), rightAlign);
                                     y += rowHeight;
                                     alternate = !alternate;
@@ -278,7 +278,7 @@ namespace App.Dle
                           new[] { "Pos.", "Art.-Nr.", "Bezeichnung", "Anz.", "EP €", "GP €" },
                           boldSmallFont, headerBrush, gridPen, new[] { true, false, false, true, true, true });
 
-                    Quote quote = QuoteBuilder.Build(estimate.ConsumerCount, estimate.DirectUnits, project.GetVersion());
+                    Quote quote = QuoteBuilder.Build(estimate.ConsumerCount, estimate.DirectUnits, project.Version);
                     bool alternateQuote = false;
                     foreach (QuoteItem item in quote.Items)
                     {
