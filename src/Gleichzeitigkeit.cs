@@ -9,31 +9,31 @@ namespace App.Dle;
 public class LineItem
 {
     public string Description { get; set; } = "";
-    public double UnitPrice { get; set; }
+    public double UnitPower { get; set; }
     public int Quantity { get; set; }
-    public double Total => Quantity * UnitPrice;
-    public double Load { get; set; }
-    public double Factor { get; set; }
-    public double Energy { get; set; }
-    public double Power { get; set; }
-    public double Cost { get; set; }
-    public double Surcharge { get; set; }
-    public double Discount { get; set; }
-    public int Count { get; set; }
-    public double Subtotal { get; set; }
+    public double Total => Quantity * UnitPower;
+    public double PracticeFactor { get; set; }
+    public double TextbookFactor { get; set; }
+    public double DinFactor { get; set; }
+    public double PracticePower { get; set; }
+    public double TextbookPower { get; set; }
+    public double DinPower { get; set; }
+    public double GroupControlPower { get; set; }
+    public int FullLoadCount { get; set; }
+    public double ControllerPower { get; set; }
 }
 
 public class Estimate
 {
-    public double Net { get; set; }
+    public double InstalledPower { get; set; }
     public int ConsumerCount { get; set; }
-    public int DirectUnits { get; set; }
+    public int OverloadedUnits { get; set; }
     public int ControllerCount { get; set; }
-    public double PeakDemand { get; set; }
-    public double Cost { get; set; }
-    public double Energy { get; set; }
-    public double Power { get; set; }
-    public double Subtotal { get; set; }
+    public double PracticePower { get; set; }
+    public double TextbookPower { get; set; }
+    public double DinPower { get; set; }
+    public double GroupControlPower { get; set; }
+    public double ControllerPower { get; set; }
     public List<LineItem> Items { get; set; } = new List<LineItem>();
 }
 
@@ -43,7 +43,7 @@ public static class Pricing
     public const double MinShareRate = 0.10;
 
     /// <summary>Ermittelt aus einer Absicherungsangabe (z.B. „65A“, „40 A“) den Nennstrom in A.</summary>
-    public static double ParseRatedPower(string? text)
+    public static double ParseRatedCurrent(string? text)
     {
         if (string.IsNullOrWhiteSpace(text))
         {
@@ -102,7 +102,7 @@ public static class Pricing
 
         // Three-phase power in kW at 400 V: I·√3·0.4, e.g. 35 A gives about 24.25. Appliance power
         // is therefore compared as kW.
-        double limit = ParseRatedPower(unit.Fuse) * Math.Sqrt(3) * 0.4;
+        double limit = ParseRatedCurrent(unit.Fuse) * Math.Sqrt(3) * 0.4;
         // The small tolerance keeps a load exactly equal to the limit from being reported as
         // exceeding it.
         return demand > limit + 1e-9;
@@ -192,9 +192,7 @@ public static class Pricing
                     var key = (appliance.Name ?? "", appliance.Power);
                     if (!groups.TryGetValue(key, out LineItem? item))
                     {
-                        // UnitPrice holds the appliance power, so Total and the sums built from it
-                        // are power values, not money.
-                        item = new LineItem { Description = appliance.Name ?? "", UnitPrice = appliance.Power };
+                        item = new LineItem { Description = appliance.Name ?? "", UnitPower = appliance.Power };
                         groups[key] = item;
                     }
 
@@ -213,26 +211,26 @@ public static class Pricing
 
             double quantity = item.Quantity;
             double total = item.Total;
-            estimate.Net = estimate.Net + total;
-            // Load falls toward 0.03 as quantity grows: 1 device gives 1.0, 4 give about 0.5.
-            item.Load = Math.Min(1.0, 0.03 + 0.5 / quantity + 0.47 / Math.Sqrt(quantity));
-            item.Power = total * item.Load;
-            // Factor is 1.0 for up to 1 device and tends toward MinShareRate, e.g. 9 devices give
+            estimate.InstalledPower = estimate.InstalledPower + total;
+            // It falls toward 0.03 as quantity grows: 1 device gives 1.0, 4 give about 0.5.
+            item.PracticeFactor = Math.Min(1.0, 0.03 + 0.5 / quantity + 0.47 / Math.Sqrt(quantity));
+            item.PracticePower = total * item.PracticeFactor;
+            // It is 1.0 for up to 1 device and tends toward MinShareRate, e.g. 9 devices give
             // 0.4.
-            item.Factor = Math.Min(1.0, Pricing.MinShareRate + 0.9 / Math.Sqrt(quantity));
-            item.Cost = total * item.Factor;
-            item.Energy = SimultaneityFactor(quantity);
-            item.Surcharge = total * item.Energy;
-            item.Discount = item.Power * 0.75;
+            item.TextbookFactor = Math.Min(1.0, Pricing.MinShareRate + 0.9 / Math.Sqrt(quantity));
+            item.TextbookPower = total * item.TextbookFactor;
+            item.DinFactor = SimultaneityFactor(quantity);
+            item.DinPower = total * item.DinFactor;
+            item.GroupControlPower = item.PracticePower * 0.75;
             // At least one device per group for any positive quantity, e.g. 11 devices give
             // ceil(1.1) = 2.
-            item.Count = (int)Math.Ceiling(quantity * Pricing.MinShareRate);
-            item.Subtotal = item.Count * item.UnitPrice;
-            estimate.PeakDemand = estimate.PeakDemand + item.Power;
-            estimate.Cost = estimate.Cost + item.Cost;
-            estimate.Energy = estimate.Energy + item.Surcharge;
-            estimate.Power = estimate.Power + item.Discount;
-            estimate.Subtotal = estimate.Subtotal + item.Subtotal;
+            item.FullLoadCount = (int)Math.Ceiling(quantity * Pricing.MinShareRate);
+            item.ControllerPower = item.FullLoadCount * item.UnitPower;
+            estimate.PracticePower = estimate.PracticePower + item.PracticePower;
+            estimate.TextbookPower = estimate.TextbookPower + item.TextbookPower;
+            estimate.DinPower = estimate.DinPower + item.DinPower;
+            estimate.GroupControlPower = estimate.GroupControlPower + item.GroupControlPower;
+            estimate.ControllerPower = estimate.ControllerPower + item.ControllerPower;
         }
 
         // Wohnungen zählen, deren Geräteleistung die Absicherung übersteigt (siehe ExceedsLoadLimit).
@@ -255,11 +253,11 @@ public static class Pricing
             }
         }
 
-        estimate.DirectUnits = overloadedUnits;
+        estimate.OverloadedUnits = overloadedUnits;
 
         // Je angefangene 30 Geräte einer, mindestens einer.
         estimate.ControllerCount = Math.Max(1, (int)Math.Ceiling((estimate.ConsumerCount + overloadedUnits) / 30.0));
-        estimate.Items = groups.Values.OrderByDescending<LineItem, double>((LineItem entry) => entry.Total).ToList();
+        estimate.Items = groups.Values.OrderByDescending(entry => entry.Total).ToList();
         return estimate;
     }
 
@@ -279,20 +277,20 @@ public static class ProjectStorage
     {
         string json = File.ReadAllText(path);
         Project project = System.Text.Json.JsonSerializer.Deserialize<Project>(json, Options) ?? Project.CreateProject("Neues Projekt");
-        foreach (Floor wohnung in project.Floors)
+        foreach (Floor floor in project.Floors)
         {
             // Files with appliances stored directly on a floor and no units are converted into one
             // unit named "WE 1" holding them, and the floor list is cleared so they are not
             // counted twice.
-            if (wohnung.Units.Count == 0)
+            if (floor.Units.Count == 0)
             {
-                if (wohnung.Appliances?.Count > 0)
+                if (floor.Appliances?.Count > 0)
                 {
                     var unit = new Unit();
                     unit.Name = "WE 1";
-                    unit.Appliances = wohnung.Appliances;
-                    wohnung.Units.Add(unit);
-                    wohnung.Appliances = null;
+                    unit.Appliances = floor.Appliances;
+                    floor.Units.Add(unit);
+                    floor.Appliances = null;
                 }
             }
         }

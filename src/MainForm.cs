@@ -1226,7 +1226,7 @@ public class MainForm : Form
         }
         lblWe.Text = string.Format("Wohneinheiten (WE) gesamt: {0}", weGesamt);
         lblCluster.Text = string.Format(CultureInfo.CurrentCulture, "Cluster (Raumtyp × Geräteleistung): {0}", ergebnis.Items.Count);
-        lblInstalliert.Text = string.Format(CultureInfo.CurrentCulture, "{0:N1} kW", ergebnis.Net);
+        lblInstalliert.Text = string.Format(CultureInfo.CurrentCulture, "{0:N1} kW", ergebnis.InstalledPower);
         // Setting Minimum or Value below raises ValueChanged; without the lock this would re-enter
         // Berechnen and mark the project as changed on every recalculation.
         sperrUpdate = true;
@@ -1242,12 +1242,12 @@ public class MainForm : Form
             projekt.Version = ergebnis.ControllerCount;
         }
         sperrUpdate = false;
-        chart.UpdateSummary(ergebnis.ConsumerCount, ergebnis.DirectUnits, projekt.Version, ergebnis.ControllerCount);
+        chart.UpdateSummary(ergebnis.ConsumerCount, ergebnis.OverloadedUnits, projekt.Version, ergebnis.ControllerCount);
         AktualisiereWeKnoten();
         // The order must match the variant row index in ErstelleZusammenfassung: index 0
-        // PeakDemand, 1 Cost, 2 Energy, 3 Power, 4 Subtotal. Only indexes 2 and 4 have labels, so
-        // only Energy and Subtotal are shown.
-        var werte = new double[] { ergebnis.PeakDemand, ergebnis.Cost, ergebnis.Energy, ergebnis.Power, ergebnis.Subtotal };
+        // PracticePower, 1 TextbookPower, 2 DinPower, 3 GroupControlPower, 4 ControllerPower. Only
+        // indexes 2 and 4 have labels, so only DinPower and ControllerPower are shown.
+        var werte = new double[] { ergebnis.PracticePower, ergebnis.TextbookPower, ergebnis.DinPower, ergebnis.GroupControlPower, ergebnis.ControllerPower };
         for (int i = 0; i < 5; i++)
         {
             // Rows skipped when the table was built have null slots and are ignored here.
@@ -1255,7 +1255,7 @@ public class MainForm : Form
             iClusterLabelsArray[i].Text = string.Format(CultureInfo.CurrentCulture, "{0:N1} kW", werte[i]);
             // With no installed power the percentage would divide by zero, so a dash is shown
             // instead.
-            if (Math.Abs(ergebnis.Net) < 1e-09)
+            if (Math.Abs(ergebnis.InstalledPower) < 1e-09)
             {
                 iErgebnisWerteArray[i].Text = "–";
             }
@@ -1263,7 +1263,7 @@ public class MainForm : Form
             {
                 // Relative deviation from the installed total, for example 42 kW against 60 kW
                 // gives (42 − 60) / 60 · 100 = −30.0 %.
-                double delta = (werte[i] - ergebnis.Net) / ergebnis.Net * 100d;
+                double delta = (werte[i] - ergebnis.InstalledPower) / ergebnis.InstalledPower * 100d;
                 // The three-part format puts an explicit plus sign on positive values and prints
                 // exactly zero without a sign.
                 iErgebnisWerteArray[i].Text = string.Format(CultureInfo.CurrentCulture, "{0:+0.0;-0.0;0.0} %", delta);

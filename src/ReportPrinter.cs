@@ -138,7 +138,7 @@ namespace App.Dle
 
                 graphics.DrawString(string.Format(culture,
                     "WE gesamt: {0}     |     Installierte Gesamtleistung: {1:N1} kW     |     Steuerbare DLE: {2}     |     Cluster: {3}",
-                    unitTotal, estimate.Net, estimate.ConsumerCount, estimate.Items.Count), smallFont, Brushes.Black, left, y);
+                    unitTotal, estimate.InstalledPower, estimate.ConsumerCount, estimate.Items.Count), smallFont, Brushes.Black, left, y);
                 y += 13;
 
                 // The larger of the two counts is shown, so the printed number is never below
@@ -146,8 +146,8 @@ namespace App.Dle
                 int lineCount = Math.Max(project.Version, estimate.ControllerCount);
                 string lineText = string.Format("Installationsstränge: {0}", lineCount);
                 // The meter count is shown only when it is positive.
-                if (estimate.DirectUnits > 0)
-                    lineText += string.Format("     |     Wohnungszähler (400-88): {0}", estimate.DirectUnits);
+                if (estimate.OverloadedUnits > 0)
+                    lineText += string.Format("     |     Wohnungszähler (400-88): {0}", estimate.OverloadedUnits);
                 graphics.DrawString(lineText, smallFont, Brushes.Black, left, y);
                 y += 13;
 
@@ -235,7 +235,7 @@ namespace App.Dle
                 y = DrawTableRow(graphics, y, variantColumns, variantWidths, rowHeight, new[] { "Berechnungsvariante", "Σ kW", "Δ zu P_inst" },
                       boldSmallFont, headerBrush, gridPen, new[] { false, true, true });
                 y = DrawTableRow(graphics, y, variantColumns, variantWidths, rowHeight,
-                      new[] { "Installierte Gesamtleistung  (Basis)", estimate.Net.ToString("N1", culture) + " kW", "(Basis)" },
+                      new[] { "Installierte Gesamtleistung  (Basis)", estimate.InstalledPower.ToString("N1", culture) + " kW", "(Basis)" },
                       boldSmallFont, baseBrush, gridPen, new[] { false, true, true });
 
                 string[] variantNames = new[] {
@@ -245,7 +245,7 @@ namespace App.Dle
                     "Verbundsteuerung  (V1 · 0,75)",
                     "EisBär DLE-Controller  (Warmwasser und Allgemein)"
                 };
-                double[] variantValues = new[] { estimate.PeakDemand, estimate.Cost, estimate.Energy, estimate.Power, estimate.Subtotal };
+                double[] variantValues = new[] { estimate.PracticePower, estimate.TextbookPower, estimate.DinPower, estimate.GroupControlPower, estimate.ControllerPower };
                 Color[] variantColors = { Color.White, Color.FromArgb(255, 250, 220),
                                Color.FromArgb(220, 235, 255), Color.FromArgb(210, 235, 210),
                                Color.FromArgb(195, 225, 195) };
@@ -257,8 +257,8 @@ namespace App.Dle
                     if (i == 0 || i == 1 || i == 3) continue;
                     // With a base near zero, a dash is printed instead of dividing by it. For
                     // example, 80 kW against a base of 100 kW gives "-20.0 %".
-                    string delta = Math.Abs(estimate.Net) < 1e-9 ? "–"
-                        : (string.Format(culture, "{0:+0.0;-0.0;0.0} %", (variantValues[i] - estimate.Net) / estimate.Net * 100));
+                    string delta = Math.Abs(estimate.InstalledPower) < 1e-9 ? "–"
+                        : (string.Format(culture, "{0:+0.0;-0.0;0.0} %", (variantValues[i] - estimate.InstalledPower) / estimate.InstalledPower * 100));
                     using (SolidBrush variantBrush = new SolidBrush(variantColors[i]))
                         y = DrawTableRow(graphics, y, variantColumns, variantWidths, rowHeight, new[] { variantNames[i], variantValues[i].ToString("N1", culture) + " kW", delta },
                               smallFont, variantBrush, gridPen, new[] { false, true, true });
@@ -278,7 +278,7 @@ namespace App.Dle
                           new[] { "Pos.", "Art.-Nr.", "Bezeichnung", "Anz.", "EP €", "GP €" },
                           boldSmallFont, headerBrush, gridPen, new[] { true, false, false, true, true, true });
 
-                    Quote quote = QuoteBuilder.Build(estimate.ConsumerCount, estimate.DirectUnits, project.Version);
+                    Quote quote = QuoteBuilder.Build(estimate.ConsumerCount, estimate.OverloadedUnits, project.Version);
                     bool alternateQuote = false;
                     foreach (QuoteItem item in quote.Items)
                     {

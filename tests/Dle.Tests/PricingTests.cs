@@ -20,9 +20,9 @@ namespace Dle.Tests
         public void DefaultProjectEstimate()
         {
             Estimate estimate = Pricing.BuildEstimate(Project.CreateProject());
-            Assert.Equal(63, estimate.Net, 6);
-            Assert.Equal(63 * 0.655, estimate.Energy, 6);
-            Assert.Equal(21, estimate.Subtotal, 6);
+            Assert.Equal(63, estimate.InstalledPower, 6);
+            Assert.Equal(63 * 0.655, estimate.DinPower, 6);
+            Assert.Equal(21, estimate.ControllerPower, 6);
             Assert.Equal(3, estimate.ConsumerCount);
             Assert.Single(estimate.Items);
         }
@@ -38,7 +38,7 @@ namespace Dle.Tests
             Assert.Equal(new[] { ("Duschbad", 5), ("Duschbad", 1), ("Küchenzeile", 2) },
                 estimate.Items.Select(i => (i.Description, i.Quantity)));
             Assert.Equal(6, estimate.ConsumerCount);
-            Assert.Equal(5 * 21 + 2 * 11 + 24, estimate.Net, 6);
+            Assert.Equal(5 * 21 + 2 * 11 + 24, estimate.InstalledPower, 6);
         }
 
         [Fact]
@@ -49,14 +49,14 @@ namespace Dle.Tests
                 UnitOf(2, Device("Duschbad", 21, true), Device("Küchenzeile", 11, false)));
             Estimate estimate = Pricing.BuildEstimate(project);
             Assert.Equal(30, estimate.ConsumerCount);
-            Assert.Equal(2, estimate.DirectUnits);
+            Assert.Equal(2, estimate.OverloadedUnits);
             Assert.Equal(2, estimate.ControllerCount);
         }
 
         [Fact]
         public void SimultaneityFactorInterpolatesOnLogScaleAndStopsAtFivePercent()
         {
-            double Factor(int count) => Pricing.BuildEstimate(ProjectOf(UnitOf(count, Device("Duschbad", 21, true)))).Items[0].Energy;
+            double Factor(int count) => Pricing.BuildEstimate(ProjectOf(UnitOf(count, Device("Duschbad", 21, true)))).Items[0].DinFactor;
             Assert.Equal(0.505, Factor(8), 3);
             Assert.Equal(0.05, Factor(1000), 6);
         }
@@ -65,7 +65,7 @@ namespace Dle.Tests
         public void NullProjectGivesAnEmptyEstimate()
         {
             Estimate estimate = Pricing.BuildEstimate(null);
-            Assert.Equal(0, estimate.Net);
+            Assert.Equal(0, estimate.InstalledPower);
             Assert.Equal(0, estimate.ControllerCount);
             Assert.Empty(estimate.Items);
         }
@@ -81,12 +81,12 @@ namespace Dle.Tests
         [Fact]
         public void RatedCurrentIsReadFromTheFuseText()
         {
-            Assert.Equal(65, Pricing.ParseRatedPower("65A"));
-            Assert.Equal(40, Pricing.ParseRatedPower("40 A 3-pol"));
-            Assert.Equal(63.5, Pricing.ParseRatedPower("63,5 A"));
-            Assert.Equal(35, Pricing.ParseRatedPower(""));
-            Assert.Equal(35, Pricing.ParseRatedPower("A"));
-            Assert.Equal(35, Pricing.ParseRatedPower("1.2.3"));
+            Assert.Equal(65, Pricing.ParseRatedCurrent("65A"));
+            Assert.Equal(40, Pricing.ParseRatedCurrent("40 A 3-pol"));
+            Assert.Equal(63.5, Pricing.ParseRatedCurrent("63,5 A"));
+            Assert.Equal(35, Pricing.ParseRatedCurrent(""));
+            Assert.Equal(35, Pricing.ParseRatedCurrent("A"));
+            Assert.Equal(35, Pricing.ParseRatedCurrent("1.2.3"));
         }
     }
 }
