@@ -7,7 +7,7 @@ namespace App.Dle
     /// call builds and shows a fresh window.
     /// </summary>
     public static class HelpDialog
-    {                                                                           // HELP-DIALOG: Gleichzeitigkeitsfaktor-Erläuterung
+    {
 
         private const string _hilfe = "Erläuterung zum Gleichzeitigkeitsfaktor\n"
             + "Dezentrale elektrische Trinkwassererwärmung – Berechnungsgrundlagen\n"
@@ -114,39 +114,38 @@ namespace App.Dle
         /// Shows the help text modally over the given form and returns only when the window is
         /// closed.
         /// </summary>
-        public static void ShowHelp(System.Windows.Forms.Form l)
+        public static void ShowHelp(System.Windows.Forms.Form owner)
         {
             // CenterParent takes effect because ShowDialog receives an owner. MinimumSize stops
             // the window from shrinking so far that the button strip and the text area crowd each
             // other.
             using var formFont = new System.Drawing.Font("Segoe UI", 9f);
             using var textFont = new System.Drawing.Font("Consolas", 9.5f);
-            using var o = new System.Windows.Forms.Form { Text = "Hilfe – Erläuterungen zum Gleichzeitigkeitsfaktor", Size = new System.Drawing.Size(820, 680), MinimumSize = new System.Drawing.Size(600, 400), StartPosition = System.Windows.Forms.FormStartPosition.CenterParent, Font = formFont };
+            using var form = new System.Windows.Forms.Form { Text = "Hilfe – Erläuterungen zum Gleichzeitigkeitsfaktor", Size = new System.Drawing.Size(820, 680), MinimumSize = new System.Drawing.Size(600, 400), StartPosition = System.Windows.Forms.FormStartPosition.CenterParent, Font = formFont };
             // Consolas is needed for the tables in the text to stay aligned; a proportional font
             // would shift the columns. ReadOnly still allows selecting and copying text. With
             // WordWrap on, only a vertical scroll bar is needed.
-            var t = new System.Windows.Forms.RichTextBox { Dock = System.Windows.Forms.DockStyle.Fill,  ReadOnly = true, BackColor = System.Drawing.Color.White, BorderStyle = System.Windows.Forms.BorderStyle.None, Font = textFont, ScrollBars = System.Windows.Forms.RichTextBoxScrollBars.Vertical, Text = _hilfe, WordWrap = true };
+            var textBox = new System.Windows.Forms.RichTextBox { Dock = System.Windows.Forms.DockStyle.Fill,  ReadOnly = true, BackColor = System.Drawing.Color.White, BorderStyle = System.Windows.Forms.BorderStyle.None, Font = textFont, ScrollBars = System.Windows.Forms.RichTextBoxScrollBars.Vertical, Text = _hilfe, WordWrap = true };
             // DialogResult OK makes a click close the modal window without an extra event handler.
-            var u = new System.Windows.Forms.Button { Text = "Schließen", DialogResult = System.Windows.Forms.DialogResult.OK, Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right, Size = new System.Drawing.Size(90, 30) };
+            var closeButton = new System.Windows.Forms.Button { Text = "Schließen", DialogResult = System.Windows.Forms.DialogResult.OK, Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right, Size = new System.Drawing.Size(90, 30) };
             // A fixed 44-pixel strip at the bottom holds the button. A 30-pixel-high button at y =
             // 7 leaves 7 pixels of margin below it.
             var panel = new System.Windows.Forms.Panel { Dock = System.Windows.Forms.DockStyle.Bottom, Height = 44 };
             // The button's x is taken from the panel's width at this moment, 98 pixels from its
             // right edge. That leaves 8 pixels beside a 90-pixel button. The Bottom|Right anchor
             // then keeps this distance when the panel is resized.
-            u.Location = new System.Drawing.Point(panel.Width - 98, 7);
-            u.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-            panel.Controls.Add(u);
+            closeButton.Location = new System.Drawing.Point(panel.Width - 98, 7);
+            panel.Controls.Add(closeButton);
             // Order matters for docking. The panel is added after the fill box, so it claims its
             // bottom strip first, and the fill box takes only the remaining area. Adding them the
             // other way round would let the text box cover the button strip.
-            o.Controls.Add(t);
-            o.Controls.Add(panel);
+            form.Controls.Add(textBox);
+            form.Controls.Add(panel);
             // Enter also triggers the close button, whichever control has focus.
-            o.AcceptButton = u;
+            form.AcceptButton = closeButton;
             // ShowDialog blocks until the window closes. The owner keeps the help window above the
             // calling form and centred on it.
-            o.ShowDialog(l);
+            form.ShowDialog(owner);
         }
     }
 }
