@@ -79,11 +79,11 @@ public class MainForm : Form
     private Label lblCluster;
     private Label lblInstalliert;
     private Label lblBasis;
-    private Label[] iClusterLabelsArray;
-    private Label[] iErgebnisWerteArray;
+    private Label[] variantenSummen;
+    private Label[] variantenAbweichungen;
 
-    // Visuelle Belastungsvisualisierung
-    private DleOverviewPanel chart;
+    // Angebot für den DLE-Controller
+    private DleOverviewPanel angebotPanel;
 
     /// <summary>
     /// Zuletzt gezeigtes Kontextmenü des Baums; der nächste Rechtsklick gibt es frei.
@@ -117,9 +117,9 @@ public class MainForm : Form
         var mOeffnen = new ToolStripMenuItem("&Öffnen…", null, (s, ev) => Oeffnen()) { ShortcutKeys = Keys.Control | Keys.O };
         var mSpeichern = new ToolStripMenuItem("&Speichern", null, (s, ev) => Speichern(false)) { ShortcutKeys = Keys.Control | Keys.S };
         var mSpeichernUnter = new ToolStripMenuItem("Speichern &unter…", null, (s, ev) => Speichern(true)) { ShortcutKeys = Keys.Control | Keys.Shift | Keys.S };
-        var mByPrint = new ToolStripMenuItem("&Drucken…", null, (s, ev) => Drucken()) { ShortcutKeys = Keys.Control | Keys.P };
+        var mDrucken = new ToolStripMenuItem("&Drucken…", null, (s, ev) => Drucken()) { ShortcutKeys = Keys.Control | Keys.P };
         var mExit = new ToolStripMenuItem("&Beenden", null, (s, ev) => Close());
-        dateiMenu.DropDownItems.AddRange(new ToolStripItem[] { mNeu, mOeffnen, new ToolStripSeparator(), mSpeichern, mSpeichernUnter, new ToolStripSeparator(), mByPrint, new ToolStripSeparator(), mExit });
+        dateiMenu.DropDownItems.AddRange(new ToolStripItem[] { mNeu, mOeffnen, new ToolStripSeparator(), mSpeichern, mSpeichernUnter, new ToolStripSeparator(), mDrucken, new ToolStripSeparator(), mExit });
 
         var hilfeMenu = new ToolStripMenuItem("&Hilfe");
         var mHilfe = new ToolStripMenuItem("&Erläuterungen…", null, (s, ev) => HelpDialog.ShowHelp(this));
@@ -257,8 +257,8 @@ public class MainForm : Form
         rechts.Controls.Add(pnlWeEigenschaften);
         splitter.Panel2.Controls.Add(rechts);
 
-        // Belastungsvisualisierung direkt am Hauptformular platzieren
-        chart = new DleOverviewPanel
+        // Controller-Angebot direkt am Hauptformular platzieren
+        angebotPanel = new DleOverviewPanel
         {
             Dock = DockStyle.Bottom,
             Height = 270
@@ -266,7 +266,7 @@ public class MainForm : Form
 
         Controls.Add(splitter);
         Controls.Add(tabellenPanel);
-        Controls.Add(chart);
+        Controls.Add(angebotPanel);
         Controls.Add(menuLeiste);
         Controls.Add(statusLeiste);
         MainMenuStrip = menuLeiste;
@@ -442,11 +442,11 @@ public class MainForm : Form
         cbxRaumGeraet.SelectedIndexChanged += (s, ev) =>
         {
             if (sperrUpdate || aktuellerRaum is null) { return; }
-            if (cbxRaumGeraet.SelectedItem is HeaterOutput gz)
+            if (cbxRaumGeraet.SelectedItem is HeaterOutput gewaehlt)
             {
-                aktuellerRaum.Power = gz.Kilowatts;
-                aktuellerRaum.Model = gz.ToString();
-                aktuellerRaum.Instant = gz.IsInstant;
+                aktuellerRaum.Power = gewaehlt.Kilowatts;
+                aktuellerRaum.Model = gewaehlt.ToString();
+                aktuellerRaum.Instant = gewaehlt.IsInstant;
                 AktualisiereAnzeigeKnoten();
                 AlsGeaendertMarkieren();
                 Berechnen();
@@ -494,16 +494,16 @@ public class MainForm : Form
             raster.RowStyles.Add(new RowStyle(SizeType.Percent, 25f));
         }
 
-        raster.Controls.Add(Left("Berechnungsvariante", true, ContentAlignment.MiddleLeft), 0, 0);
-        raster.Controls.Add(Left("Σ kW", true, ContentAlignment.MiddleRight), 1, 0);
-        raster.Controls.Add(Left("Δ zu P_inst", true, ContentAlignment.MiddleRight), 2, 0);
+        raster.Controls.Add(Zelle("Berechnungsvariante", true, ContentAlignment.MiddleLeft), 0, 0);
+        raster.Controls.Add(Zelle("Σ kW", true, ContentAlignment.MiddleRight), 1, 0);
+        raster.Controls.Add(Zelle("Δ zu P_inst", true, ContentAlignment.MiddleRight), 2, 0);
 
         var directColor = Color.FromArgb(220, 220, 220);
-        var lblDirektInstalliert = Left("Installierte Gesamtleistung", true, ContentAlignment.MiddleLeft);
+        var lblDirektInstalliert = Zelle("Installierte Gesamtleistung", true, ContentAlignment.MiddleLeft);
         lblDirektInstalliert.BackColor = directColor;
-        lblInstalliert = Left("– kW", true, ContentAlignment.MiddleRight);
+        lblInstalliert = Zelle("– kW", true, ContentAlignment.MiddleRight);
         lblInstalliert.BackColor = directColor;
-        lblBasis = Left("(Basis)", false, ContentAlignment.MiddleRight);
+        lblBasis = Zelle("(Basis)", false, ContentAlignment.MiddleRight);
         lblBasis.BackColor = directColor;
         raster.Controls.Add(lblDirektInstalliert, 0, 1);
         raster.Controls.Add(lblInstalliert, 1, 1);
@@ -512,8 +512,8 @@ public class MainForm : Form
         var varianteNamen = new[] { "Formel aus der Praxis  (ϕ = 0,03 + 0,5/N + 0,47/√N)", "Lehrbuchansatz  (ϕ = 0,1 + 0,9/√N)", "DIN 18015-1 / VDN  (Warmwasser und Allgemein)", "Verbundsteuerung  (V1 · 0,75)", "Quantor DLE-Controller  (Warmwasser und Allgemein)" };
         var varianteColors = new[] { Color.White, Color.FromArgb(255, 250, 220), Color.FromArgb(220, 235, 255), Color.FromArgb(210, 235, 210), Color.FromArgb(195, 225, 195) };
 
-        iClusterLabelsArray = new Label[5];
-        iErgebnisWerteArray = new Label[5];
+        variantenSummen = new Label[5];
+        variantenAbweichungen = new Label[5];
         int rowIndex = 2;
         for (int i = 0; i < 5; i++)
         {
@@ -521,11 +521,11 @@ public class MainForm : Form
             // installed, two variants). Enabling another variant also needs RowCount and the row
             // styles to grow.
             if (i == 0 || i == 1 || i == 3) continue;
-            var lblNam = Left(varianteNamen[i], false, ContentAlignment.MiddleLeft);
+            var lblNam = Zelle(varianteNamen[i], false, ContentAlignment.MiddleLeft);
             lblNam.BackColor = varianteColors[i];
-            var lblVal = Left("– kW", true, ContentAlignment.MiddleRight);
+            var lblVal = Zelle("– kW", true, ContentAlignment.MiddleRight);
             lblVal.BackColor = varianteColors[i];
-            var lblDel = Left("–", false, ContentAlignment.MiddleRight);
+            var lblDel = Zelle("–", false, ContentAlignment.MiddleRight);
             lblDel.BackColor = varianteColors[i];
             raster.Controls.Add(lblNam, 0, rowIndex);
             raster.Controls.Add(lblVal, 1, rowIndex);
@@ -533,15 +533,15 @@ public class MainForm : Form
             rowIndex++;
             // The slot stays at the variant index, not the row index, so Berechnen can map value i
             // to label i.
-            iClusterLabelsArray[i] = lblVal;
-            iErgebnisWerteArray[i] = lblDel;
+            variantenSummen[i] = lblVal;
+            variantenAbweichungen[i] = lblDel;
         }
 
         panel.Controls.Add(raster);
         return panel;
     }
 
-    private static Label Left(string text, bool bold, ContentAlignment align = ContentAlignment.MiddleLeft)
+    private static Label Zelle(string text, bool bold, ContentAlignment align = ContentAlignment.MiddleLeft)
     {
         return new Label
         {
@@ -835,7 +835,7 @@ public class MainForm : Form
         txtWeBezeichnung.Text = we.Name;
         // The stored count is clamped to 1..999 before assignment, because an out-of-range Value
         // throws.
-        nudWeAnzahl.Value = Math.Min(nudWeAnzahl.Maximum, Math.Max(nudWeAnzahl.Minimum, (decimal)we.Count));
+        nudWeAnzahl.Value = Math.Min(nudWeAnzahl.Maximum, Math.Max(nudWeAnzahl.Minimum, we.Count));
         // An empty fuse value shows "40 A". Under the lock this default is not written back to the
         // unit.
         cbxWeAbsicherung.Text = string.IsNullOrEmpty(we.Fuse) ? "40 A" : we.Fuse;
@@ -875,7 +875,7 @@ public class MainForm : Form
             cbxRaumTyp.Text = raum.Name ?? "";
         }
         // The quantity is clamped to the box range 0..9999.
-        nudRaumAnzahl.Value = Math.Min(nudRaumAnzahl.Maximum, Math.Max(nudRaumAnzahl.Minimum, (decimal)raum.Quantity));
+        nudRaumAnzahl.Value = Math.Min(nudRaumAnzahl.Maximum, Math.Max(nudRaumAnzahl.Minimum, raum.Quantity));
         WaehleGeraet(raum.Model, raum.Power);
         sperrUpdate = false;
     }
@@ -1146,7 +1146,7 @@ public class MainForm : Form
             foreach (TreeNode etageKnoten in wurzel.Nodes)
             {
                 // Reference comparison. The model object itself is stored as the node tag.
-                if (etageKnoten.Tag == (object)etage)
+                if (etageKnoten.Tag == etage)
                 {
                     baumWE.SelectedNode = etageKnoten;
                     return;
@@ -1163,7 +1163,7 @@ public class MainForm : Form
             {
                 foreach (TreeNode weKnoten in etageKnoten.Nodes)
                 {
-                    if (weKnoten.Tag == (object)we)
+                    if (weKnoten.Tag == we)
                     {
                         baumWE.SelectedNode = weKnoten;
                         return;
@@ -1183,7 +1183,7 @@ public class MainForm : Form
                 {
                     foreach (TreeNode raumKnoten in weKnoten.Nodes)
                     {
-                        if (raumKnoten.Tag == (object)raum)
+                        if (raumKnoten.Tag == raum)
                         {
                             baumWE.SelectedNode = raumKnoten;
                             return;
@@ -1242,7 +1242,7 @@ public class MainForm : Form
             projekt.Version = ergebnis.ControllerCount;
         }
         sperrUpdate = false;
-        chart.UpdateSummary(ergebnis.ConsumerCount, ergebnis.OverloadedUnits, projekt.Version, ergebnis.ControllerCount);
+        angebotPanel.UpdateSummary(ergebnis.ConsumerCount, ergebnis.OverloadedUnits, projekt.Version, ergebnis.ControllerCount);
         AktualisiereWeKnoten();
         // The order must match the variant row index in ErstelleZusammenfassung: index 0
         // PracticePower, 1 TextbookPower, 2 DinPower, 3 GroupControlPower, 4 ControllerPower. Only
@@ -1251,13 +1251,13 @@ public class MainForm : Form
         for (int i = 0; i < 5; i++)
         {
             // Rows skipped when the table was built have null slots and are ignored here.
-            if (iClusterLabelsArray[i] is null) { continue; }
-            iClusterLabelsArray[i].Text = string.Format(CultureInfo.CurrentCulture, "{0:N1} kW", werte[i]);
+            if (variantenSummen[i] is null) { continue; }
+            variantenSummen[i].Text = string.Format(CultureInfo.CurrentCulture, "{0:N1} kW", werte[i]);
             // With no installed power the percentage would divide by zero, so a dash is shown
             // instead.
             if (Math.Abs(ergebnis.InstalledPower) < 1e-09)
             {
-                iErgebnisWerteArray[i].Text = "–";
+                variantenAbweichungen[i].Text = "–";
             }
             else
             {
@@ -1266,7 +1266,7 @@ public class MainForm : Form
                 double delta = (werte[i] - ergebnis.InstalledPower) / ergebnis.InstalledPower * 100d;
                 // The three-part format puts an explicit plus sign on positive values and prints
                 // exactly zero without a sign.
-                iErgebnisWerteArray[i].Text = string.Format(CultureInfo.CurrentCulture, "{0:+0.0;-0.0;0.0} %", delta);
+                variantenAbweichungen[i].Text = string.Format(CultureInfo.CurrentCulture, "{0:+0.0;-0.0;0.0} %", delta);
             }
         }
     }
