@@ -186,7 +186,7 @@ public static class Pricing
                     {
                         // Only instant appliances count toward ConsumerCount, but every appliance
                         // is still grouped and priced below.
-                        estimate.ConsumerCount = estimate.ConsumerCount + count;
+                        estimate.ConsumerCount += count;
                     }
 
                     var key = (appliance.Name ?? "", appliance.Power);
@@ -196,7 +196,7 @@ public static class Pricing
                         groups[key] = item;
                     }
 
-                    item.Quantity = item.Quantity + count;
+                    item.Quantity += count;
                 }
             }
         }
@@ -211,26 +211,26 @@ public static class Pricing
 
             double quantity = item.Quantity;
             double total = item.Total;
-            estimate.InstalledPower = estimate.InstalledPower + total;
+            estimate.InstalledPower += total;
             // It falls toward 0.03 as quantity grows: 1 device gives 1.0, 4 give about 0.5.
             item.PracticeFactor = Math.Min(1.0, 0.03 + 0.5 / quantity + 0.47 / Math.Sqrt(quantity));
             item.PracticePower = total * item.PracticeFactor;
             // It is 1.0 for up to 1 device and tends toward MinShareRate, e.g. 9 devices give
             // 0.4.
-            item.TextbookFactor = Math.Min(1.0, Pricing.MinShareRate + 0.9 / Math.Sqrt(quantity));
+            item.TextbookFactor = Math.Min(1.0, MinShareRate + 0.9 / Math.Sqrt(quantity));
             item.TextbookPower = total * item.TextbookFactor;
             item.DinFactor = SimultaneityFactor(quantity);
             item.DinPower = total * item.DinFactor;
             item.GroupControlPower = item.PracticePower * 0.75;
             // At least one device per group for any positive quantity, e.g. 11 devices give
             // ceil(1.1) = 2.
-            item.FullLoadCount = (int)Math.Ceiling(quantity * Pricing.MinShareRate);
+            item.FullLoadCount = (int)Math.Ceiling(quantity * MinShareRate);
             item.ControllerPower = item.FullLoadCount * item.UnitPower;
-            estimate.PracticePower = estimate.PracticePower + item.PracticePower;
-            estimate.TextbookPower = estimate.TextbookPower + item.TextbookPower;
-            estimate.DinPower = estimate.DinPower + item.DinPower;
-            estimate.GroupControlPower = estimate.GroupControlPower + item.GroupControlPower;
-            estimate.ControllerPower = estimate.ControllerPower + item.ControllerPower;
+            estimate.PracticePower += item.PracticePower;
+            estimate.TextbookPower += item.TextbookPower;
+            estimate.DinPower += item.DinPower;
+            estimate.GroupControlPower += item.GroupControlPower;
+            estimate.ControllerPower += item.ControllerPower;
         }
 
         // Wohnungen zählen, deren Geräteleistung die Absicherung übersteigt (siehe ExceedsLoadLimit).
