@@ -185,7 +185,7 @@ public static class Pricing
                     if (appliance.Instant)
                     {
                         // Only instant appliances count toward ConsumerCount, but every appliance
-                        // is still grouped and priced below.
+                        // is still grouped and summed below.
                         estimate.ConsumerCount += count;
                     }
 
