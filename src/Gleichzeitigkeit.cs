@@ -212,10 +212,10 @@ public static class Pricing
             double quantity = item.Quantity;
             double total = item.Total;
             estimate.InstalledPower += total;
-            // It falls toward 0.03 as quantity grows: 1 device gives 1.0, 4 give about 0.5.
+            // ϕ falls toward 0.03 as quantity grows: 1 device gives 1.0, 4 give about 0.5.
             item.PracticeFactor = Math.Min(1.0, 0.03 + 0.5 / quantity + 0.47 / Math.Sqrt(quantity));
             item.PracticePower = total * item.PracticeFactor;
-            // It is 1.0 for up to 1 device and tends toward MinShareRate, e.g. 9 devices give
+            // ϕ is 1.0 for up to 1 device and tends toward MinShareRate, e.g. 9 devices give
             // 0.4.
             item.TextbookFactor = Math.Min(1.0, MinShareRate + 0.9 / Math.Sqrt(quantity));
             item.TextbookPower = total * item.TextbookFactor;
